@@ -1,0 +1,64 @@
+using System;
+using System.Windows;
+
+namespace Shutdown_Timer
+{
+    public partial class MainWindow : Window, IDataReceiver
+    {
+        /// <summary>
+        /// Restores the window from the tray icon; the icon is hidden here only while update
+        /// checking or portable mode is set.
+        /// </summary>
+        private void OnTrayIconMouseClick(object sender, System.Windows.Forms.MouseEventArgs e)
+        {
+            ShowWindow(this);
+            if (IsAlwaysTrue())
+            {
+                SetWindowState(Window, WindowState.Normal);
+            }
+            if (isUpdateChecking || isPortableMode)
+            {
+                if (IsTrayIconVisible(trayIcon))
+                {
+                    SetNotifyIconVisible(trayIcon, false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// When the countdown ends, the tray icon is hidden before the window is closed.
+        /// </summary>
+        private void OnCountdownTick(object sender, EventArgs e)
+        {
+            SetNotifyIconVisible(trayIcon, false);
+            if (!IsAlwaysFalse())
+            {
+                isUpdateChecking = false;
+            }
+            CloseWindow(this);
+        }
+
+        private void OnWindowStateChanged2(object sender, EventArgs e)
+        {
+            ShowWindow(this);
+            if (IsAlwaysTrue())
+            {
+                if (isUpdateChecking || (IsAlwaysTrue() && isPortableMode))
+                {
+                    if (IsTrayIconVisible(trayIcon))
+                    {
+                        SetNotifyIconVisible(trayIcon, false);
+                    }
+                }
+                // This check hides a still-visible icon whatever the update-checking and
+                // portable-mode flags are.
+                if (IsTrayIconVisible(trayIcon))
+                {
+                    SetNotifyIconVisible(trayIcon, false);
+                }
+            }
+            // This runs on every call, after the tray icon is handled.
+            SetWindowState(Window, WindowState.Normal);
+        }
+    }
+}

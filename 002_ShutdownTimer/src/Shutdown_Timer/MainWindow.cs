@@ -1,0 +1,294 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using System.Windows.Resources;
+using Configuration;
+using LicenseValidation;
+using ContextMenu = System.Windows.Forms.ContextMenu;
+using MenuItem = System.Windows.Forms.MenuItem;
+using MouseEventHandler = System.Windows.Forms.MouseEventHandler;
+using NotifyIcon = System.Windows.Forms.NotifyIcon;
+
+namespace Shutdown_Timer
+{
+    public partial class MainWindow : Window, IDataReceiver
+    {
+        ////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////
+        // DELAYED OR BACKGROUND TASKS
+        ////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////
+
+        /// <summary>
+        /// Startup tasks (background)
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void InitializeStartup(object sender, DoWorkEventArgs e)
+        {
+            UpdateState state = new UpdateState();
+            state.aq = this;
+
+            // Timer worker
+            FirstRunWorker = new BackgroundWorker { WorkerSupportsCancellation = true, WorkerReportsProgress = true };
+            FirstRunWorker.DoWork += TimerWorker_DoWork;
+
+            // This method runs on a background worker, so every step that touches the window is
+            // marshalled to the UI thread through Dispatcher.Invoke. Each call blocks until the UI
+            // thread has finished it.
+            Dispatcher.Invoke(new UiAction(BockxCdgl0));
+
+            ForwardTextToTarget(Database, ConfigDbPath);
+
+            ////////////////////////////////////////////////////////////////////////////////
+            // CONFIG VERSION
+
+            string configVersionValue = "0.0";
+            try
+            {
+                string configVersionQuery = "SELECT value FROM System WHERE key = \"configVersion\"";
+                configVersionValue = (string)QueryTarget(Database, configVersionQuery);
+            }
+            catch
+            {
+            }
+
+            // A missing or unreadable configVersion keeps the default "0.0". That value compares
+            // as older than 4.1, so the upgrade steps below run for it.
+            Version configVersion = new Version(configVersionValue);
+            Version currentConfigVersion = new Version("4.1");
+
+            if (configVersion < currentConfigVersion)
+            {
+                try
+                {
+                    Dictionary<string, string> opts = new Dictionary<string, string>();
+                    opts.Add("key", "configVersion");
+                    opts.Add("value", currentConfigVersion.ToString());
+                    // The new version is written to the row with id 1 before any per-version
+                    // migration runs.
+                    Database.Update("System", opts, "id = 1");
+                }
+                catch (System.Exception ex)
+                {
+                    // Update failures are rethrown with only the message text, which ends the
+                    // startup work.
+                    throw new Exception((string)GetExceptionMessage(ex));
+                }
+
+                // This check is inclusive, so both a stored "4.0" and the "0.0" default get the
+                // Date/Ignore row. A stored "4.0.5" is newer than 4.0 and does not get it.
+                if (configVersion <= new Version("4.0"))
+                {
+                    try
+                    {
+                        Dictionary<string, string> opts = new Dictionary<string, string>();
+                        opts.Add("module", "Date");
+                        opts.Add("key", "Ignore");
+                        opts.Add("value", "0");
+                        Database.InsertRow("Global", opts);
+                    }
+                    catch (System.Exception ex)
+                    {
+                        throw new Exception((string)GetExceptionMessage(ex));
+                    }
+                }
+            }
+
+            ////////////////////////////////////////////////////////////////////////////////
+            // FIRST RUN
+
+            string firstRunValue = null;
+            try
+            {
+                string firstRunQuery = "SELECT value FROM System WHERE key = \"firstRun\"";
+                firstRunValue = (string)QueryTarget(Database, firstRunQuery);
+            }
+            catch (System.Exception ex)
+            {
+                RunErrorContext errorContext = new RunErrorContext();
+                errorContext.av = state;
+                errorContext.ex = ex;
+                // On a read failure the error is shown on the UI thread. firstRunValue stays null,
+                // so the first-run page is not opened.
+                Dispatcher.Invoke(new UiAction(errorContext.aw));
+            }
+
+            try
+            {
+                // Only the exact value "1" opens the page. Resetting the flag to "0" afterwards
+                // makes the page open once rather than on every start.
+                if (firstRunValue == "1")
+                {
+                    Process.Start("http://www.vendor.example/shutdownTimer31FirstRun");
+
+                    string updateSystemIdQuery = "SELECT id FROM System WHERE key = \"firstRun\"";
+                    // The row id is read back rather than assumed, because the firstRun row is
+                    // matched by key.
+                    string updateSystemIdValue = (string)QueryTarget(Database, updateSystemIdQuery);
+                    Dictionary<string, string> opts = new Dictionary<string, string>();
+                    opts.Add("key", "firstRun");
+                    opts.Add("value", "0");
+                    Database.Update("System", opts, String.Format("id = {0}", updateSystemIdValue));
+                }
+            }
+            catch
+            {
+                // The error handler delegate is created once and reused on later failures.
+                if (ErrorHandler == null)
+                {
+                    ErrorHandler = new UiAction(ShowConfigUpdateError);
+                }
+
+                Dispatcher.Invoke(ErrorHandler);
+            }
+
+            Watcher = new LicenseValidator();
+
+            string rememberOptionsValue = (string)QueryTarget(Database, "SELECT value FROM General WHERE key = \"rememberOptions\"");
+
+            // Only the exact stored value "1" enables remembered options. Any other value,
+            // including null, leaves the flag unchanged.
+            if (rememberOptionsValue == "1")
+            {
+                IsRefreshing = true;
+            }
+
+            Dispatcher.Invoke(new UiAction(LoadSettingsFromDatabase));
+
+            ////////////////////////////////////////////////////////////////////////////////
+            // PRIVACY
+
+            string privacyQuery = "SELECT value FROM Privacy WHERE key = \"lockPassword\"";
+            state.lockPasswordVal = (string)QueryTarget(Database, privacyQuery);
+
+            privacyQuery = "SELECT value FROM Privacy WHERE key = \"usePassword\"";
+            string usePasswordValue = (string)QueryTarget(Database, privacyQuery);
+
+            // The password lock is enabled only when usePassword is exactly "1".
+            if (usePasswordValue == "1")
+            {
+                IsInitialized = true;
+            }
+
+            Dispatcher.Invoke(new UiAction(state.ar));
+            Dispatcher.Invoke(new UiAction(SetTimeText));
+
+            ////////////////////////////////////////////////////////////////////////////////
+            // UPDATES
+
+            UpdateWorker = new BackgroundWorker();
+            UpdateWorker.DoWork += CheckForUpdates;
+            UpdateWorker.RunWorkerCompleted += OnUpdateWorkerCompleted;
+            UpdateWorker.WorkerSupportsCancellation = true;
+
+            // The update check starts only when IsUpdating is already set. The worker is still
+            // created and wired either way.
+            if (IsUpdating)
+            {
+                UpdateWorker.RunWorkerAsync();
+            }
+
+            state.updaterVersion = null;
+            Dispatcher.Invoke(new UiAction(state.at));
+
+            ////////////////////////////////////////////////////////////////////////////////
+            // NETWORK ADAPTERS
+
+            AdapterSearcher = new NetworkTrafficMonitor();
+            NetworkAdapters = (PerformanceCounters.CounterTracker[])ReadTargetValue(AdapterSearcher);
+
+            // With no adapters the method returns here. Process list loading, the tray icon, the
+            // second timer worker and the processor details are then never set up.
+            if (NetworkAdapters.Length == 0)
+            {
+                Dispatcher.Invoke(new UiAction(LoadNetworkAdapters));
+                ShowMessageBox(GetResourceString(GetLangResourceManager(), "codeNoNetworkAdapters"), GetResourceString(GetLangResourceManager(), "detailError"), MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+
+            // The counter is a one-element array inside the shared state so the UI-thread action
+            // can advance it. The loop ends only once state.i[0] reaches the adapter count, so
+            // each invocation has to move it forward.
+            state.i = new int[1];
+            UiAction adapterAction = new UiAction(state.au);
+
+            while (state.i[0] < NetworkAdapters.Length)
+            {
+                Dispatcher.Invoke(adapterAction);
+            }
+
+            Dispatcher.Invoke(new UiAction(PopulateProcessList));
+
+            // Contextmenu
+            ContextMenu iconContextMenu = new ContextMenu();
+            // The menu item at index 0 restores the window and the one at index 1 exits.
+            MenuItem iconContextMenuItem0 = new MenuItem();
+            MenuItem iconContextMenuItem1 = new MenuItem();
+            iconContextMenu.MenuItems.AddRange(new MenuItem[] { iconContextMenuItem0, iconContextMenuItem1 });
+
+            iconContextMenuItem0.Index = 0;
+            iconContextMenuItem0.Text = (string)GetResourceString(GetLangResourceManager(), "codeRestore");
+            iconContextMenuItem1.Index = 1;
+            iconContextMenuItem1.Text = (string)GetResourceString(GetLangResourceManager(), "codeExit");
+
+            iconContextMenuItem0.Click += OnWindowStateChanged2;
+            iconContextMenuItem1.Click += OnCountdownTick;
+
+            // Status icon
+            trayIcon = new NotifyIcon { Text = "Shutdown Timer" };
+
+            try
+            {
+                StreamResourceInfo iconResource = Application.GetResourceStream(new Uri("Resources\\White\\Power.ico", UriKind.Relative));
+
+                if (iconResource != null)
+                {
+                    // If the resource is not found the icon is simply left unset. Only an
+                    // exception reports an error and requests application shutdown.
+                    trayIcon.Icon = new System.Drawing.Icon(iconResource.Stream);
+                }
+            }
+            catch (Exception)
+            {
+                ShowMessageBox(GetResourceString(GetLangResourceManager(), "codeAppIconError"), GetResourceString(GetLangResourceManager(), "detailError"), MessageBoxButton.OK, MessageBoxImage.Error);
+                Application.Current.Shutdown();
+            }
+
+            // The tray icon is created hidden.
+            trayIcon.Visible = false;
+            trayIcon.ContextMenu = iconContextMenu;
+
+            AddNotifyIconDoubleClickHandler(trayIcon, new MouseEventHandler(OnTrayIconMouseClick));
+
+            // Timer worker
+            TimerWorker2 = new BackgroundWorker { WorkerSupportsCancellation = true };
+            TimerWorker2.DoWork += OnAdapterDoWork;
+
+            // This step runs only when a password is required and OptionsText holds a value.
+            if (IsPasswordRequired && !String.IsNullOrEmpty(OptionsText))
+            {
+                Dispatcher.Invoke(new UiAction(a9AkocdI8u));
+            }
+
+            ////////////////////////////////////////////////////////////////////////////////
+            // PROCESSOR
+
+            try
+            {
+                // All readings share one try block. If one read throws, the values after it are
+                // left as they were, and the error is ignored.
+                CpuHeaderText = (string)ReadCpuName();
+                CpuSpeedMhz = ReadCpuClockSpeed();
+                CpuArchBits = ReadCpuDataWidth();
+                DelaySeconds = ReadLogicalProcessorCount();
+                DelayMode = ReadCpuCoreCount();
+            }
+            catch (Exception)
+            {
+            }
+
+            Dispatcher.Invoke(new UiAction(Ansk2okQlk));
+        }
+    }
+}

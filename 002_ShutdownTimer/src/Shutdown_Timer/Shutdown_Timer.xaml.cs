@@ -1,0 +1,305 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Windows;
+
+namespace Shutdown_Timer
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window, IDataReceiver
+    {
+        /// <summary>
+        /// Stamps every date and time control with the current moment, then picks where config.db
+        /// and the license file live; ConfigDbPath and LicensePath are only set here, so anything
+        /// reading them must run after this method.
+        /// </summary>
+        private void DateTimeDatePicker()
+        {
+            ChangeControlTheme("Windows Native");
+            // DisplayDateStart set to now keeps past days out of the calendar, so a date countdown
+            // cannot be started from an earlier day.
+            calDate.DisplayDateStart = DateTime.Now;
+            calDate.DisplayDate = DateTime.Now;
+            textDate.Text = DateTime.Now.ToShortDateString();
+            pickerWakeupDate.DisplayDateStart = DateTime.Now;
+            pickerWakeupDate.DisplayDate = DateTime.Now;
+            pickerWakeupDate.Text = DateTime.Now.ToShortDateString();
+            textWakeupTime.Text = DateTime.Now.ToShortTimeString();
+
+            // Setting Configuration Path.
+            if (!File.Exists(AppDomain.CurrentDomain.BaseDirectory + "\\portable"))
+            {
+                // Outside portable mode both files sit under the roaming application data folder,
+                // in the same subfolder.
+                ConfigDbPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Galnelia Systems\\Shutdown Timer\\config.db";
+                LicensePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Galnelia Systems\\Shutdown Timer\\ShutdownTimer.license";
+            }
+            else
+            {
+                // BaseDirectory normally ends with a separator, so this yields a doubled
+                // backslash, which Windows path handling accepts.
+                ConfigDbPath = AppDomain.CurrentDomain.BaseDirectory + "\\config.db";
+                LicensePath = AppDomain.CurrentDomain.BaseDirectory + "\\ShutdownTimer.license";
+            }
+        }
+
+        private static void ShowConfigUpdateError()
+        {
+            MessageBox.Show("There was an error with updating the configuration, please contact Galnelia System", "", MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+
+        private void SetTimeText()
+        {
+            textTimeTime.Text = DateTime.Now.ToShortTimeString();
+        }
+
+        private void LoadNetworkAdapters()
+        {
+            comboAdapters.IsEnabled = false;
+        }
+
+        private void LoadAndRunTask()
+        {
+            LoadTask(OptionsText, false);
+            RunSelectedAction();
+        }
+
+        private void GetCPUINfo()
+        {
+            labelCPUHeaderInfo.Content = CpuHeaderText;
+            // The physical count comes from DelayMode and the logical count from DelaySeconds, so
+            // changing either field also changes this label.
+            lblCPUCores.Content = "Physcial: " + DelayMode + " Logical: " + DelaySeconds;
+            lblCPUSpeed.Content = CpuSpeedMhz + @"Mhz";
+            lblCPUArch.Content = CpuArchBits + @" Bit";
+        }
+
+        private void ShowDateInHistoryMessage()
+        {
+            lblTimerStatus.Content = "The Date is in history and can not be used.";
+        }
+
+        /// <summary>
+        /// Runs on the TimerWorker background thread; every control access goes through
+        /// Dispatcher.Invoke because WPF controls belong to the UI thread. The countdown methods
+        /// below follow this same pattern.
+        /// </summary>
+        private void TimerCountdownWork(object sender, DoWorkEventArgs e)
+        {
+            MinuteTimerState state = new MinuteTimerState();
+            state.MinuteWindow = this;
+            // Zero is only a placeholder; the Invoke below is synchronous, so StartMinuteTimer has
+            // set the real count before the loop reads it. If it leaves zero, the action fires on
+            // the first pass.
+            state.setTimer = 0;
+            this.Dispatcher.Invoke(new UiAction(state.StartMinuteTimer));
+            do
+            {
+                // Cancellation is checked before the zero test, so a cancel that arrives in the
+                // same second as expiry wins and the action is not run.
+                if (TimerWorker.CancellationPending)
+                {
+                    TimerWorker.CancelAsync();
+                    return;
+                }
+                // Using <= rather than == means a count that starts negative also fires at once
+                // instead of looping forever.
+                if (state.setTimer <= 0)
+                {
+                    // InitializeShutdownAction runs on the worker thread, not through the
+                    // Dispatcher.
+                    InitializeShutdownAction();
+                    return;
+                }
+
+                this.Dispatcher.Invoke(new UiAction(state.UpdateMinuteCounter));
+                // With one-second sleeps, a count of 300 fires the action roughly 300 seconds
+                // after the start, plus time spent in Invoke.
+                state.setTimer--;
+                // The sleep is not interruptible, so a cancel can take up to one second to be
+                // noticed.
+                System.Threading.Thread.Sleep(1000);
+            } while (true);
+        }
+
+        private void ShutdownCountdownWork(object sender, DoWorkEventArgs e)
+        {
+            ShutdownTickState state = new ShutdownTickState();
+            state.TimerWindow = this;
+            state.setTimer = 0;
+            this.Dispatcher.Invoke(new UiAction(state.StartRunningTimer));
+            do
+            {
+                if (TimerWorker.CancellationPending)
+                {
+                    TimerWorker.CancelAsync();
+                    return;
+                }
+                // Unlike the other countdowns, this one also requests cancellation after the
+                // action, so the worker reports as cancelled rather than completed.
+                if (state.setTimer <= 0)
+                {
+                    InitializeShutdownAction();
+                    TimerWorker.CancelAsync();
+                    return;
+                }
+
+                this.Dispatcher.Invoke(new UiAction(state.UpdateRunCounter));
+                state.setTimer--;
+                System.Threading.Thread.Sleep(1000);
+            } while (true);
+        }
+
+        private void WakeupCountdownWork(object sender, DoWorkEventArgs e)
+        {
+            TimerStartState state = new TimerStartState();
+            state.StartWindow = this;
+            state.setTimer = 0;
+            this.Dispatcher.Invoke(new UiAction(state.StartTimerDisplay));
+            do
+            {
+                if (TimerWorker.CancellationPending)
+                {
+                    TimerWorker.CancelAsync();
+                    return;
+                }
+                if (state.setTimer <= 0)
+                {
+                    InitializeShutdownAction();
+                    return;
+                }
+
+                this.Dispatcher.Invoke(new UiAction(state.UpdateStartCounter));
+                state.setTimer--;
+                System.Threading.Thread.Sleep(1000);
+            } while (true);
+        }
+
+        private void IdleCountdownWork(object sender, DoWorkEventArgs e)
+        {
+            IdleTickState state = new IdleTickState();
+            state.ParseWindow = this;
+            state.setTimer = 0;
+            this.Dispatcher.Invoke(new UiAction(state.ParseCountdownMinutes));
+            do
+            {
+                if (TimerWorker.CancellationPending)
+                {
+                    TimerWorker.CancelAsync();
+                    return;
+                }
+                if (state.setTimer <= 0)
+                {
+                    InitializeShutdownAction();
+                    return;
+                }
+
+                this.Dispatcher.Invoke(new UiAction(state.UpdateCountdownCounter));
+                state.setTimer--;
+                System.Threading.Thread.Sleep(1000);
+            } while (true);
+        }
+
+        private void DateCountdownWork(object sender, DoWorkEventArgs e)
+        {
+            DateTickState state = new DateTickState();
+            state.TickerWindow = this;
+            state.setTimer = 0;
+            this.Dispatcher.Invoke(new UiAction(state.ParseTickerMinutes));
+            do
+            {
+                if (TimerWorker.CancellationPending)
+                {
+                    TimerWorker.CancelAsync();
+                    return;
+                }
+                if (state.setTimer <= 0)
+                {
+                    InitializeShutdownAction();
+                    return;
+                }
+
+                this.Dispatcher.Invoke(new UiAction(state.UpdateTickerCounter));
+                state.setTimer--;
+                System.Threading.Thread.Sleep(1000);
+            } while (true);
+        }
+
+        private void PowerCountdownWork(object sender, DoWorkEventArgs e)
+        {
+            MinutesLabelUpdater state = new MinutesLabelUpdater();
+            state.LabelWindow = this;
+            state.setTimer = 0;
+            this.Dispatcher.Invoke(new UiAction(state.ParseLabelMinutes));
+            do
+            {
+                if (TimerWorker.CancellationPending)
+                {
+                    TimerWorker.CancelAsync();
+                    return;
+                }
+                if (state.setTimer <= 0)
+                {
+                    InitializeShutdownAction();
+                    return;
+                }
+
+                this.Dispatcher.Invoke(new UiAction(state.UpdateLabelCounter));
+                state.setTimer--;
+                System.Threading.Thread.Sleep(1000);
+            } while (true);
+        }
+
+        private void CancelCountdownWork(object sender, DoWorkEventArgs e)
+        {
+            CancelTickState state = new CancelTickState();
+            state.CancelWindow = this;
+            state.setTimer = 0;
+            this.Dispatcher.Invoke(new UiAction(state.StartCancelCountdown));
+            do
+            {
+                if (TimerWorker.CancellationPending)
+                {
+                    TimerWorker.CancelAsync();
+                    return;
+                }
+                if (state.setTimer <= 0)
+                {
+                    InitializeShutdownAction();
+                    return;
+                }
+
+                this.Dispatcher.Invoke(new UiAction(state.UpdateCancelCounter));
+                state.setTimer--;
+                System.Threading.Thread.Sleep(1000);
+            } while (true);
+        }
+
+        private void LicenseCountdownWork(object sender, DoWorkEventArgs e)
+        {
+            LicenseTickState state = new LicenseTickState();
+            state.LicenseWindow = this;
+            state.setTimer = 0;
+            this.Dispatcher.Invoke(new UiAction(state.StartLicenseCountdown));
+            do
+            {
+                if (TimerWorker.CancellationPending)
+                {
+                    TimerWorker.CancelAsync();
+                    return;
+                }
+                if (state.setTimer <= 0)
+                {
+                    InitializeShutdownAction();
+                    return;
+                }
+
+                this.Dispatcher.Invoke(new UiAction(state.UpdateLicenseCounter));
+                state.setTimer--;
+                System.Threading.Thread.Sleep(1000);
+            } while (true);
+        }
+    }
+}
