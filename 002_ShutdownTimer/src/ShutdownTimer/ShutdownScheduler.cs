@@ -58,6 +58,9 @@ namespace ShutdownTimer
             // The completion routine runs only when the thread that set the timer is in an
             // alertable wait, and the delegate must stay alive until then.
             var callback = new LaunchCallback(launcher.Launch);
+            // The wait thread runs the chosen program once the timer has fired; with no program
+            // chosen the timer only wakes the system.
+            launchCallback = string.IsNullOrEmpty(launcher.path) ? null : callback;
             timerHandle = CreateWaitableTimer(IntPtr.Zero, false, "WaitableTimer");
             // resume is true so the timer can wake the system from sleep when it fires.
             SetWaitableTimer(timerHandle, ref fileTime, 0, callback, IntPtr.Zero, true);

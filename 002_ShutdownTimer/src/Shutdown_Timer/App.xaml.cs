@@ -20,7 +20,7 @@ namespace Shutdown_Timer
                                           System.Windows.Threading.DispatcherUnhandledExceptionEventArgs eventArgs)
         {
             Application.Current.MainWindow.Hide();
-            ExHandler Error = new ExHandler();
+            ProgramCrashed Error = new ProgramCrashed();
             Error.textError.Text = "Error Reported on: " + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString() + Environment.NewLine +
                 "Operating System: " + Environment.OSVersion + Environment.NewLine + Environment.NewLine +
                 "Error Message: " + eventArgs.Exception.Message + Environment.NewLine +

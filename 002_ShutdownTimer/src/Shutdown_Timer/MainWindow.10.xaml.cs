@@ -27,23 +27,23 @@ namespace Shutdown_Timer
       if (selectedProfile == "Profile 1")
       {
         selectSql = "SELECT * FROM Profiles WHERE Profile = \"1\"";
-        dataTable = Database.SelectData(selectSql);
+        dataTable = Database.ExecuteQuery(selectSql);
         tempProfile = "1";
       }
       else if (selectedProfile == "Profile 2")
       {
         selectSql = "SELECT * FROM Profiles WHERE Profile = \"2\"";
-        dataTable = Database.SelectData(selectSql);
+        dataTable = Database.ExecuteQuery(selectSql);
         tempProfile = "2";
       }
       else if (selectedProfile == "Profile 3")
       {
         selectSql = "SELECT * FROM Profiles WHERE Profile = \"3\"";
-        dataTable = Database.SelectData(selectSql);
+        dataTable = Database.ExecuteQuery(selectSql);
         tempProfile = "3";
       }
 
-      Database.SelectData(selectSql);
+      Database.ExecuteQuery(selectSql);
 
       try
       {
@@ -51,7 +51,7 @@ namespace Shutdown_Timer
         {
           // Each call removes every row of the profile, so the loop only matters in that it runs
           // when at least one row exists.
-          Database.DeleteData("Profiles", string.Format("Profile = {0}", tempProfile));
+          Database.DeleteRows("Profiles", string.Format("Profile = {0}", tempProfile));
         }
       }
       catch (Exception ex)

@@ -5,7 +5,6 @@ namespace Shutdown_Timer
 	using System.Windows.Controls;
 	using System.Threading;
 	using Shutdown_Timer.LocalResources;
-	using Shutdown_Timer.Services;
 	using Microsoft.Win32;
 	using System.Windows.Threading;
 	using System.Windows.Media.Animation;

@@ -314,7 +314,7 @@ namespace Shutdown_Timer
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static void ExecuteItemAction(object monitor)
 		{
-			((NetworkTrafficMonitor)monitor).PWORR1YY7C();
+			((NetworkTrafficMonitor)monitor).ClearMonitors();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

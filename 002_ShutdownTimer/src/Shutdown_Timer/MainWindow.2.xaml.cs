@@ -74,7 +74,7 @@ namespace Shutdown_Timer
                     }
                     else
                     {
-                        DateTime taskDate = ParseDateTime(GetTaskFirstValue(tasks[schedCtrl.currentTask[0]]));
+                        DateTime taskDate = ParseDate(GetTaskFirstValue(tasks[schedCtrl.currentTask[0]]));
                         // Dates are compared as short date strings, so only the day matters and
                         // the current culture's format applies to both sides.
                         if (AreStringsEqual(taskDate.ToShortDateString(), GetCurrentDateTime().ToShortDateString()))
@@ -86,7 +86,7 @@ namespace Shutdown_Timer
                             DateTrigger dateTrigger = new DateTrigger();
                             dateTrigger.DateCondition = dateView;
                             dateTrigger.WaitHelpers = schedCtrl;
-                            DateTime targetDate = ParseDateTime(GetTaskFirstValue(tasks[schedCtrl.currentTask[0]]));
+                            DateTime targetDate = ParseDate(GetTaskFirstValue(tasks[schedCtrl.currentTask[0]]));
                             DateTime now = GetCurrentDateTime();
                             TimeSpan untilDate = targetDate.Subtract(now);
                             // Days are rounded up. For example, 1.2 days left becomes 2 and uses
@@ -127,7 +127,7 @@ namespace Shutdown_Timer
                     // The time is checked only when the date part is ignored or the date is today.
                     if (checkTime)
                     {
-                        DateTime taskTime = ParseDateTime(GetTaskSecondValue(tasks[schedCtrl.currentTask[0]]));
+                        DateTime taskTime = ParseDate(GetTaskSecondValue(tasks[schedCtrl.currentTask[0]]));
                         // Times are compared as short time strings, which typically carry no
                         // seconds. The match therefore holds for the whole minute, and whichever
                         // one-second tick first sees it completes the task.
@@ -155,7 +155,7 @@ namespace Shutdown_Timer
                             TimeConditionView timeView = new TimeConditionView();
                             timeView.DateView = dateView;
                             timeView.TimeHelpers = schedCtrl;
-                            DateTime targetTime = ParseDateTime(GetTaskSecondValue(tasks[schedCtrl.currentTask[0]]));
+                            DateTime targetTime = ParseDate(GetTaskSecondValue(tasks[schedCtrl.currentTask[0]]));
                             DateTime currentTime = GetCurrentDateTime();
                             TimeSpan untilTime = targetTime.Subtract(currentTime);
                             // With the date ignored, a time already passed today means the same

@@ -7,12 +7,9 @@ using System.Security.Principal;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Gat.Controls;
 using Microsoft.Expression.Interactivity.Core;
 using Microsoft.Win32;
-using System.Windows.Controls.DataVisualization.Charting;
 using Windows = System.Windows.Forms;
-using PerformanceCounterNET;
 
 namespace Shutdown_Timer
 {
@@ -69,7 +66,7 @@ namespace Shutdown_Timer
             context.fileArg = null;
             RunOnUi(new UiAction(context.ee));
             SaveGlobalSetting(context.data, "System", "OpenFileLoc", context.fileLoc);
-            SaveGlobalSetting(context.data, "System", "OpenFileArg", context.fileArg);
+            SaveGlobalSetting(context.data, "System", "OpenFileArgs", context.fileArg);
 
             context.dateData = null;
             context.timeData = null;
@@ -109,7 +106,7 @@ namespace Shutdown_Timer
             context.netD = null;
             RunOnUi(new UiAction(context.ej));
             SaveGlobalSetting(context.data, "Network", "Condition", context.netC);
-            SaveGlobalSetting(context.data, "Network", "Choice", context.netChoice);
+            SaveGlobalSetting(context.data, "Network", "Stream", context.netChoice);
             SaveGlobalSetting(context.data, "Network", "Speed", context.netS);
             SaveGlobalSetting(context.data, "Network", "Duration", context.netD);
 
@@ -143,9 +140,9 @@ namespace Shutdown_Timer
             data.Add("module", module);
             data.Add("key", key);
             data.Add("value", value);
-            // Rows are matched by key alone, so keys such as Condition and Duration, shared across
-            // modules, all hit the same rows.
-            Database.Update("Global", data, "key = \"" + key + "\"");
+            // Rows are matched by module and key, since keys such as Condition and Duration stand
+            // in several modules.
+            Database.Update("Global", data, "module = \"" + module + "\" and key = \"" + key + "\"");
             // The dictionary is reused for every setting; clearing it is required because the next
             // Add calls throw on duplicate keys.
             ClearDictionary(data);

@@ -80,7 +80,7 @@ namespace Shutdown_Timer
                     Dispatcher.Invoke(new UiAction(ShowNewUpdateState), new object[0]);
                     return;
                 }
-                Dispatcher.Invoke(new UiAction(NotUpdateAvailable), new object[0]);
+                Dispatcher.Invoke(new UiAction(codeCheckUpdateResult), new object[0]);
             }
             catch (Exception)
             {

@@ -7,8 +7,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 
-using Hotkeys;
-using NetCounter;
 namespace Shutdown_Timer
 {
     /// <summary>
@@ -53,7 +51,7 @@ namespace Shutdown_Timer
 
         private void OnUpdaterLinkClick(object sender, MouseButtonEventArgs e)
         {
-            Process.Start("Updater.exe");
+            System.Diagnostics.Process.Start("Updater.exe");
         }
 
         private void RunSelectedAction()
@@ -222,25 +220,25 @@ namespace Shutdown_Timer
         // Homepage link
         private void OnGuruLinkClick(object sender, MouseButtonEventArgs e)
         {
-            Process.Start("http://www.guru3d.com/?ref=http://www.vendor.example");
+            System.Diagnostics.Process.Start("http://www.guru3d.com/?ref=http://www.vendor.example");
         }
 
         // Hosting link
         private void OnHostingLinkClick(object sender, MouseButtonEventArgs e)
         {
-            Process.Start("https://my.hawkhost.com/aff.php?aff=YOUR_AFFILIATE_ID");
+            System.Diagnostics.Process.Start("https://my.hawkhost.com/aff.php?aff=YOUR_AFFILIATE_ID");
         }
 
         // Vendor link
         private void OnGalneliaLinkClick(object sender, MouseButtonEventArgs e)
         {
-            Process.Start("http://www.vendor.example");
+            System.Diagnostics.Process.Start("http://www.vendor.example");
         }
 
         // Changelog link
         private void OnChangelogLinkClick(object sender, MouseButtonEventArgs e)
         {
-            Process.Start("http://www.vendor.example/changelogs/shutdownTimer30/?from=" + appVersionInfo.FileVersion);
+            System.Diagnostics.Process.Start("http://www.vendor.example/changelogs/shutdownTimer30/?from=" + appVersionInfo.FileVersion);
         }
 
         #region Minimize to tray

@@ -113,7 +113,7 @@ namespace Shutdown_Timer
 
 			// This runs even after a cancelled dialog, when FileName is empty, so cancelling also
 			// clears the arguments checkbox.
-			string filenameTest = GetFileExtension(openFileDialog1.FileName);
+			string filenameTest = (string)GetFileExtension(openFileDialog1.FileName);
 			// Only a lower-case ".exe" counts as executable here, so "APP.EXE" turns the arguments
 			// checkbox off unless GetFileExtension normalises case.
 			if (filenameTest != ".exe")
@@ -125,7 +125,7 @@ namespace Shutdown_Timer
 		{
 			string filenameTest = default(string), filename = default(string);
 			filename = textWakeupProgramSelect.Text;
-			filenameTest = GetFileExtension(filename);
+			filenameTest = (string)GetFileExtension(filename);
 
 
 			if (filenameTest == ".exe")
@@ -261,14 +261,13 @@ namespace Shutdown_Timer
 				{
 					newTaskIndex = listTasks.SelectedIndex;
 					// Moving down past the last row, or with nothing selected, gives an index the
-					// collection rejects; only IndexOutOfRangeException is caught here, so any
-					// other exception type propagates.
+					// collection rejects with ArgumentOutOfRangeException, caught below.
 					oldTaskIndex = listTasks.SelectedIndex + 1;
 
 					TasksCollection.Move(newTaskIndex, oldTaskIndex);
 				}
 			}
-			catch (IndexOutOfRangeException)
+			catch (ArgumentOutOfRangeException)
 			{
 				ShowMessageBox("There are no tasks to move", string.Empty, MessageBoxButton.OK, MessageBoxImage.Information);
 			}
@@ -289,7 +288,7 @@ namespace Shutdown_Timer
 
 				}
 			}
-			catch (IndexOutOfRangeException)
+			catch (ArgumentOutOfRangeException)
 			{
 				ShowMessageBox("There are no tasks to move", string.Empty, MessageBoxButton.OK, MessageBoxImage.Information);
 			}
@@ -331,6 +330,30 @@ namespace Shutdown_Timer
 			lblCPUSpeed.Content = CpuSpeedMhz + "Mhz";
 			lblCPUArch.Content = CpuArchBits + " Bit";
 			TabCPU.SelectedIndex = 0;
+		}
+		private void AnimateTimeMoveIn(System.Object a, System.Windows.Input.MouseButtonEventArgs b)
+		{
+			GoToVisualState(LayoutRoot, "TimeInMove", true);
+		}
+		private void AnimateFeedbackMoveIn(System.Object a, System.Windows.Input.MouseButtonEventArgs b)
+		{
+			GoToVisualState(LayoutRoot, "FeedbackMoveIn", true);
+		}
+		private void AnimatePartnersMoveIn(System.Object a, System.Windows.RoutedEventArgs b)
+		{
+			GoToVisualState(LayoutRoot, "PartnersMoveIn", true);
+		}
+		private void AnimateAboutMoveIn(System.Object a, System.Windows.RoutedEventArgs b)
+		{
+			GoToVisualState(LayoutRoot, "AboutMoveIn", true);
+		}
+		private void AnimateBackHome(System.Object a, System.Windows.RoutedEventArgs b)
+		{
+			GoToVisualState(LayoutRoot, "BackHome", true);
+		}
+		private void AnimateCloseUpdate(System.Object a, System.Windows.Input.MouseButtonEventArgs b)
+		{
+			GoToVisualState(LayoutRoot, "Close_Update1", true);
 		}
 	}
 }

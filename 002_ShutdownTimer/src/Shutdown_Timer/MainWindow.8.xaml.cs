@@ -44,7 +44,7 @@ namespace Shutdown_Timer
 					if (flag2)
 					{
 						string url = "http://www.alcpu.com/CoreTemp/";
-						Process.Start(url);
+						System.Diagnostics.Process.Start(url);
 					}
 				}
 			}

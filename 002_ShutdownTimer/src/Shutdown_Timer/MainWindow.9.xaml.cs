@@ -93,7 +93,7 @@ namespace Shutdown_Timer
                 tasks.Add(new Task()
                 {
                     ModuleName = "Process",
-                    FirstVal = comboProcess.Text,
+                    FirstVal = comboProcess.Text == "Other.." ? currentFileName : comboProcess.Text,
                     SecondVal = comboProcessCondition.Text,
                     ThirdVal = null,
                     Minutes = Convert.ToInt32(textProcessMinutes.Text)

@@ -36,7 +36,7 @@ namespace Shutdown_Timer
             // This method runs on a background worker, so every step that touches the window is
             // marshalled to the UI thread through Dispatcher.Invoke. Each call blocks until the UI
             // thread has finished it.
-            Dispatcher.Invoke(new UiAction(BockxCdgl0));
+            Dispatcher.Invoke(new UiAction(DateTimeDatePicker));
 
             ForwardTextToTarget(Database, ConfigDbPath);
 
@@ -120,7 +120,7 @@ namespace Shutdown_Timer
                 // makes the page open once rather than on every start.
                 if (firstRunValue == "1")
                 {
-                    Process.Start("http://www.vendor.example/shutdownTimer31FirstRun");
+                    System.Diagnostics.Process.Start("http://www.vendor.example/shutdownTimer31FirstRun");
 
                     string updateSystemIdQuery = "SELECT id FROM System WHERE key = \"firstRun\"";
                     // The row id is read back rather than assumed, because the firstRun row is
@@ -268,7 +268,7 @@ namespace Shutdown_Timer
             // This step runs only when a password is required and OptionsText holds a value.
             if (IsPasswordRequired && !String.IsNullOrEmpty(OptionsText))
             {
-                Dispatcher.Invoke(new UiAction(a9AkocdI8u));
+                Dispatcher.Invoke(new UiAction(LoadAndRunTask));
             }
 
             ////////////////////////////////////////////////////////////////////////////////
@@ -288,7 +288,7 @@ namespace Shutdown_Timer
             {
             }
 
-            Dispatcher.Invoke(new UiAction(Ansk2okQlk));
+            Dispatcher.Invoke(new UiAction(GetCPUINfo));
         }
     }
 }

@@ -112,7 +112,7 @@ namespace Shutdown_Timer
         /// The license file sits in the same folder as the configuration database.
         /// </summary>
         public string LicensePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Galnelia Systems\\Shutdown Timer\\ShutdownTimer.license";
-        private LicenseValidator Watcher;
+        internal LicenseValidator Watcher;
         private FileVersionInfo appVersionInfo;
         private string updaterVersionText;
         private readonly BackgroundWorker initWorker;
@@ -124,211 +124,6 @@ namespace Shutdown_Timer
         private readonly Settings appSettings;
         private readonly License license;
         private float cpuTemperature;
-
-        #endregion
-        #region Layout elements
-
-        internal MainWindow Window;
-        internal Grid LayoutRoot;
-        internal GradientStop GradientStart;
-        internal GradientStop GradientEnd;
-        internal VisualStateGroup Home_Transitions;
-        internal VisualState Time1;
-        internal VisualState Basic_State;
-        internal VisualState Network1;
-        internal VisualState Process1;
-        internal VisualState CPU1;
-        internal VisualState System1;
-        internal VisualState WakeUp1;
-        internal VisualStateGroup Update_States;
-        internal VisualState NewUpdate;
-        internal VisualState Close_Update1;
-        internal VisualStateGroup Page_States;
-        internal VisualState TimeInMove;
-        internal VisualState BackHome;
-        internal VisualState CPUInMove;
-        internal VisualState NetworkMoveIn;
-        internal VisualState ProcessMoveIn;
-        internal VisualState FeedbackMoveIn;
-        internal VisualState TimerMoveIn;
-        internal VisualState TimerMoveOut;
-        internal VisualState PartnersMoveIn;
-        internal VisualState AboutMoveIn;
-        internal VisualState WebPageMoveIn;
-        internal VisualState OpenFileMoveIn;
-        internal VisualState IdleMoveIn;
-        internal VisualState WakeUpMoveIn;
-        internal VisualStateGroup Time_Options_States;
-        internal VisualState TimeNow;
-        internal VisualState Blank;
-        internal VisualState DateNow;
-        internal VisualStateGroup TaskGroup;
-        internal VisualState TaskBoxOpen;
-        internal VisualState TaskBoxClose;
-        internal VisualStateGroup ButtonColorStates;
-        internal VisualState CPUInfoButtonNormal;
-        internal VisualState CPUInfoButtonHover;
-        internal VisualState CPUUsageButtonNormal;
-        internal VisualState CPUUsageButtonHover;
-        internal VisualState CPUTButtonNormal;
-        internal VisualState CPUTButtonHover;
-        internal VisualState MemButtonNormal;
-        internal VisualState MemButtonHover;
-        internal Grid Top_Header;
-        internal Rectangle colorDefault;
-        internal Rectangle colorAlternate;
-        internal Menu menu;
-        internal MenuItem menuExitApp;
-        internal MenuItem menuHelpTopics;
-        internal MenuItem menuCheckForUpdates;
-        internal MenuItem menuLicenseManager;
-        internal MenuItem menuItemExtra;
-        internal Grid Options;
-        internal Grid Time;
-        internal Grid Network;
-        internal Grid Process;
-        internal Grid CPU;
-        internal Grid SystemIdle;
-        internal Grid WakeUpTimer;
-        internal Grid Update1;
-        internal Grid Update;
-        internal Grid Close_Update;
-        internal Image NotificationIcon;
-        internal Grid UpdateInf;
-        internal Rectangle rectangle;
-        internal Grid UpdateInst;
-        internal Rectangle rectangle1;
-        internal Label labelFooterStatus;
-        internal Image itemSettings;
-        internal Image iconFeedback;
-        internal Label labelBottomIconStatus;
-        internal Grid TasksButton;
-        internal Rectangle rectangle3;
-        internal Rectangle rectangle2;
-        internal Grid CPUGrid;
-        internal Grid ButtonCPUInfo;
-        internal Rectangle rectangle4;
-        internal Grid ButtonCPUU;
-        internal Rectangle CPUURec;
-        internal Grid ButtonCPUT;
-        internal Rectangle CPUTRec;
-        internal Grid ButtonMem;
-        internal Rectangle MemRec;
-        internal TabControl TabCPU;
-        internal Label labelCPUHeaderInfo;
-        internal Label lblCPUArch;
-        internal Label lblCPUSpeed;
-        internal Label lblCPUCores;
-        internal Grid ButtonCPUInfoRefresh;
-        internal Rectangle rectangle5;
-        internal Label labelRefreshCaption;
-        internal Grid RefreshSymbol;
-        internal Label labelCPUU;
-        internal ComboBox comboCPUUCondition;
-        internal TextBox textCPUUValue;
-        internal Button btnCPUUsageAddTask;
-        internal TextBox textCPUUMinutes;
-        internal Label labelCPUT;
-        internal ComboBox comboCPUTCondition;
-        internal Button btnCPUTempAddTask;
-        internal TextBox txtCPUTMinutes;
-        internal ComboBox textCPUTValue;
-        internal TextBox txtCPUTempValue;
-        internal TextBlock labelTempType;
-        internal Label lblWhatIsTJMax;
-        internal Label labelMem;
-        internal ComboBox comboMemCondition;
-        internal TextBox textMemValue;
-        internal TextBox textMemMinutes;
-        internal Button btnMemAddTask;
-        internal Grid NetworkGrid;
-        internal ComboBox comboNetworkCondition;
-        internal TextBox textNetworkValue;
-        internal ComboBox comboNetworkChoice;
-        internal Label labelUploadSpeed;
-        internal Label labelDownloadSpeed;
-        internal ComboBox comboAdapters;
-        internal Button btnNetworkAddTask;
-        internal TextBox textNetworkMinutes;
-        internal Grid ProcessGrid;
-        internal ComboBox comboProcessCondition;
-        internal Label labelRefreshProcess;
-        internal ComboBox comboProcess;
-        internal Button btnProcessAddTask;
-        internal Label lblOtherProcess;
-        internal TextBox textProcessMinutes;
-        internal Grid FeedbackGrid;
-        internal TextBox textFeedbackName;
-        internal TextBox textFeedbackEmail;
-        internal Button btnFeedbackSend;
-        internal Button btnFeedbackReset;
-        internal Grid closeFeedbackWin;
-        internal TextBox textFeedbackFeedback;
-        internal Grid ActivationBlock;
-        internal ComboBox comboAction;
-        internal Button btnActivate;
-        internal Grid TimerGrid;
-        internal Label labelCounterAction;
-        internal Label lblTimerCondition;
-        internal Label lblTimerConditionValue;
-        internal Label lblTimerStatus;
-        internal Button btnCancelTimer;
-        internal Label labelIdle1;
-        internal Label labelIdleCntr;
-        internal Label lblTimerTask;
-        internal Grid TaskLoader;
-        internal Label lblTimerCounter;
-        internal CheckBox checkCloseTimer;
-        internal Grid Partners;
-        internal Label labelGuru3D;
-        internal Label labelPacificHost;
-        internal Grid AboutWin;
-        internal Grid closeFeedbackWin1;
-        internal Label labelAboutWebsite;
-        internal Label labelAppVersion;
-        internal Label labelUpdaterVersion;
-        internal Label tokenIconC;
-        internal Grid OpenWebPageGrid;
-        internal Grid closeFeedbackWin3;
-        internal TextBox textWebPageData;
-        internal Button btnSaveWebPage;
-        internal Grid IdleGrid;
-        internal TextBox textIdleTime;
-        internal Label lblIdleCounter;
-        internal Button btnIdleAddTask;
-        internal Grid WakeUpGrid;
-        internal Button btnWakeUpTimerWiki;
-        internal Microsoft.Windows.Controls.DatePicker pickerWakeupDate;
-        internal TextBox textWakeupTime;
-        internal TextBox textWakeupProgramSelect;
-        internal TextBox textWakeupProgramArgs;
-        internal Button btnWakeupBrowse;
-        internal CheckBox checkWakeupArgsEnable;
-        internal Button btnWakeSleepActivate;
-        internal Grid TimeGrid;
-        internal TextBox textTimeTime;
-        internal Label labelNow;
-        internal Button btnTimeAddTask;
-        internal TextBox textDate;
-        internal Microsoft.Windows.Controls.Calendar calDate;
-        internal CheckBox checkIgnoreDate;
-        internal Grid TasksGrid;
-        internal ListView listTasks;
-        internal Button btnRemoveTask;
-        internal Grid closeTasksWin;
-        internal Button btnTaskUp;
-        internal Button btnTaskDown;
-        internal TextBox textGlobalMinutes;
-        internal Expander expanderProfiles;
-        internal ComboBox comboProfileList;
-        internal Button btnLoadTask;
-        internal Button btnSaveTask;
-        internal Grid OpenFileGrid;
-        internal Grid closeFeedbackWin2;
-        internal Button btnSaveFile;
-        internal TextBox textOpenFilePath;
-        internal Button btnOpenFileBrowse;
-        internal TextBox textOpenFileArgs;
 
         #endregion
         #region Subject: App closing, startup & Database
@@ -390,7 +185,7 @@ namespace Shutdown_Timer
             try
             {
                 license = new License { MainWindow = this };
-                appSettings = new Settings { MainWindow = this };
+                appSettings = new Settings { RefToMain = this };
             }
             catch (Exception ex)
             {
@@ -461,6 +256,20 @@ namespace Shutdown_Timer
                 }
             }
             catch { }
+        }
+
+        /// <summary>
+        /// Installed mode keeps config.db under ApplicationData: makes the folder and copies the
+        /// config.db shipped beside the executable into it when either is missing.
+        /// </summary>
+        private static void ExecuteInternalSetup()
+        {
+            string folder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Galnelia Systems\\Shutdown Timer";
+            Directory.CreateDirectory(folder);
+            if (!File.Exists(folder + "\\config.db"))
+            {
+                File.Copy(AppDomain.CurrentDomain.BaseDirectory + "config.db", folder + "\\config.db");
+            }
         }
 
         /// <summary>

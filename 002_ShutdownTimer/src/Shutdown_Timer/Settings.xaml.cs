@@ -507,7 +507,7 @@ namespace Shutdown_Timer
         /// </summary>
         /// <param name="text"></param>
         /// <returns></returns>
-        static string EncryptText(string text) {
+        internal static string EncryptText(string text) {
             byte[] byteText;
             byte[] byteHashText;
 

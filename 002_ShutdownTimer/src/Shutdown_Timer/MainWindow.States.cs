@@ -1,0 +1,562 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Windows;
+using Shutdown_Timer.Actions;
+
+namespace Shutdown_Timer
+{
+    public partial class MainWindow : Window, IDataReceiver
+    {
+        /// <summary>
+        /// The run state the task runner shares with the status texts it shows on the UI thread.
+        /// </summary>
+        private sealed partial class TimerState
+        {
+            public MainWindow Owner;
+            public int[] currentTask;
+            public int tickTimer;
+            public int numberOfTasks;
+
+            public void InitializeTaskList()
+            {
+                numberOfTasks = Owner.tasks.Count;
+                // OnViewStateChanged gives these back when the timer is stopped.
+                Owner.btnActivate.Visibility = Visibility.Hidden;
+                Owner.itemSettings.IsEnabled = false;
+                Owner.iconFeedback.IsEnabled = false;
+                Owner.menu.IsEnabled = false;
+            }
+
+            public void UpdateTick()
+            {
+                // Once the final countdown runs, the counter is its own.
+                if (!Owner.TimerWorker.IsBusy)
+                {
+                    Owner.lblTimerCounter.Content = tickTimer / 60 + ":" + tickTimer % 60;
+                }
+            }
+
+            public void ShowCpuAboveCountdown()
+            {
+                Owner.lblTimerStatus.Content = "Monitoring CPU Usage for " + tickTimer / 60 + ":" + tickTimer % 60;
+            }
+
+            public void ShowWaitingCpuAboveStatus()
+            {
+                Owner.lblTimerStatus.Content = "Waiting for CPU Usage to go above " + Owner.tasks[currentTask[0]].SecondValue + "%";
+            }
+
+            public void ShowCpuBelowCountdown()
+            {
+                Owner.lblTimerStatus.Content = "Monitoring CPU Usage for " + tickTimer / 60 + ":" + tickTimer % 60;
+            }
+
+            public void ShowWaitingCpuBelowStatus()
+            {
+                Owner.lblTimerStatus.Content = "Waiting for CPU Usage to go below " + Owner.tasks[currentTask[0]].SecondValue + "%";
+            }
+
+            public void ShowCpuTempStatus()
+            {
+                Owner.lblTimerTask.Content = currentTask[0] + 1 + ". When the CPU Temperature is " + Owner.tasks[currentTask[0]].FirstValue + " " + Owner.tasks[currentTask[0]].SecondValue;
+                Owner.lblTimerCondition.Content = "CPU Temperature:";
+                Owner.lblTimerConditionValue.Content = Owner.cpuTemperature + " " + Owner.labelTempType.Text;
+            }
+
+            public void ShowCpuTempAboveCountdown()
+            {
+                Owner.lblTimerStatus.Content = "Monitoring CPU Temperature for " + tickTimer / 60 + ":" + tickTimer % 60;
+            }
+
+            public void ShowWaitingCpuTempAboveStatus()
+            {
+                Owner.lblTimerStatus.Content = "Waiting for CPU Temperature to go above " + Owner.tasks[currentTask[0]].SecondValue;
+            }
+
+            public void ShowCpuTempBelowCountdown()
+            {
+                Owner.lblTimerStatus.Content = "Monitoring CPU Temperature for " + tickTimer / 60 + ":" + tickTimer % 60;
+            }
+
+            public void ShowWaitingCpuTempBelowStatus()
+            {
+                Owner.lblTimerStatus.Content = "Waiting for CPU Temperature to go below " + Owner.tasks[currentTask[0]].SecondValue;
+            }
+
+            public void ShowMemoryUsageStatus()
+            {
+                Owner.lblTimerTask.Content = currentTask[0] + 1 + ". When the Available Memory is " + Owner.tasks[currentTask[0]].FirstValue + " " + Owner.tasks[currentTask[0]].SecondValue + " MB";
+                Owner.lblTimerCondition.Content = "Available Memory:";
+                Owner.lblTimerConditionValue.Content = Owner.availableRam + " MB";
+            }
+
+            public void ShowMemoryAboveCountdown()
+            {
+                Owner.lblTimerStatus.Content = "Monitoring Memory Usage for " + tickTimer / 60 + ":" + tickTimer % 60;
+            }
+        }
+
+        /// <summary>
+        /// Shows a Time task. A task added with its date ignored holds "ignored" as its date.
+        /// </summary>
+        private sealed class DateConditionView
+        {
+            public TimerState DateHelpers;
+            public bool ignoreDate;
+            public string conditionVal;
+
+            public void UpdateConditionDisplay()
+            {
+                MainWindow owner = DateHelpers.Owner;
+                Task task = owner.tasks[DateHelpers.currentTask[0]];
+                ignoreDate = task.FirstValue == "ignored";
+                conditionVal = ignoreDate ? "" : task.FirstValue;
+                owner.lblTimerConditionValue.Content = conditionVal + " " + task.SecondValue;
+                if (ignoreDate)
+                {
+                    owner.lblTimerTask.Content = DateHelpers.currentTask[0] + 1 + ". When the Time is " + task.SecondValue;
+                }
+                else
+                {
+                    owner.lblTimerTask.Content = DateHelpers.currentTask[0] + 1 + ". When the Date is " + task.FirstValue + " and the System Time is " + task.SecondValue;
+                    owner.lblTimerCondition.Content = "Date & Time:";
+                }
+            }
+        }
+
+        private sealed class DateTrigger
+        {
+            public DateConditionView DateCondition;
+            public TimerState WaitHelpers;
+            public string dateCond;
+
+            public void ShowDateWaiting()
+            {
+                WaitHelpers.Owner.lblTimerStatus.Content = "Waiting for Date condition to be met, " + dateCond;
+            }
+        }
+
+        private sealed class TimeConditionView
+        {
+            public DateConditionView DateView;
+            public TimerState TimeHelpers;
+            public double totalMins;
+            public string timeCond;
+
+            public void UpdateTimeCondition()
+            {
+                MainWindow owner = TimeHelpers.Owner;
+                if (totalMins > 0)
+                {
+                    owner.lblTimerCondition.Content = "Time Remaining:";
+                    owner.lblTimerStatus.Content = "Waiting for Time condition to be met, " + timeCond;
+                }
+                else
+                {
+                    owner.lblTimerCondition.Content = "Time:";
+                    owner.lblTimerStatus.Content = timeCond;
+                }
+            }
+        }
+
+        private sealed class CpuConditionView
+        {
+            public TimerState CpuHelpers;
+            public double currentCpuU;
+
+            public void UpdateCpuCondition()
+            {
+                MainWindow owner = CpuHelpers.Owner;
+                Task task = owner.tasks[CpuHelpers.currentTask[0]];
+                owner.lblTimerCondition.Content = "CPU Usage:";
+                owner.lblTimerConditionValue.Content = currentCpuU + "%";
+                owner.lblTimerTask.Content = CpuHelpers.currentTask[0] + 1 + ". When the CPU Usage is " + task.FirstValue + " " + task.SecondValue + "%";
+            }
+        }
+
+        /// <summary>
+        /// Shows a Network Usage task: direction in the first value, comparison in the second,
+        /// speed in the third.
+        /// </summary>
+        private sealed class ValueTrigger
+        {
+            public TimerState State;
+            public object adapter;
+            public decimal value;
+
+            public void LoadAdapter()
+            {
+                MainWindow owner = State.Owner;
+                Task task = owner.tasks[State.currentTask[0]];
+                adapter = owner.comboAdapters.SelectedItem;
+                owner.lblTimerTask.Content = State.currentTask[0] + 1 + ". When the network " + task.FirstValue + " Speed of " + adapter + " is " + task.SecondValue + " " + task.ThirdValue + " kbps";
+            }
+
+            public void ShowDownloadSpeed()
+            {
+                State.Owner.lblTimerCondition.Content = "Download Speed:";
+                State.Owner.lblTimerConditionValue.Content = value + " kbps";
+            }
+
+            public void ShowUploadSpeed()
+            {
+                State.Owner.lblTimerCondition.Content = "Upload Speed:";
+                State.Owner.lblTimerConditionValue.Content = value + " kbps";
+            }
+        }
+
+        /// <summary>
+        /// Shows a Wake Up Timer task with the date and program chosen on the wake-up page.
+        /// </summary>
+        private sealed class TaskEntry
+        {
+            public TimerState State;
+            public string enteredStr;
+            public string taskval;
+            public string selectedProg;
+
+            public void ReadEnteredDate()
+            {
+                MainWindow owner = State.Owner;
+                enteredStr = ConvertToDateTime(owner.pickerWakeupDate.SelectedDate).ToString("dd/M/yyyy") + " " + owner.textWakeupTime.Text;
+            }
+
+            public void ReadSelectedProgram()
+            {
+                selectedProg = State.Owner.textWakeupProgramSelect.Text;
+            }
+
+            public void ShowTaskValue()
+            {
+                State.Owner.lblTimerTask.Content = taskval;
+            }
+        }
+
+        /// <summary>
+        /// Matches a process by its name; a path matches by its file name without extension.
+        /// </summary>
+        private sealed class ProcessFilter
+        {
+            public string name;
+
+            public bool em(System.Diagnostics.Process process)
+            {
+                return string.Equals(process.ProcessName, name, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(process.ProcessName, Path.GetFileNameWithoutExtension(name), StringComparison.OrdinalIgnoreCase);
+            }
+        }
+
+        /// <summary>
+        /// Runs the action comboAction names; a power action is forced when the forceClose setting
+        /// is on.
+        /// </summary>
+        private sealed class ShutdownState
+        {
+            public MainWindow ev;
+            public Shutdown sht;
+
+            public void ew()
+            {
+                string action = ev.comboAction.Text;
+                if (action == "Open Web Page")
+                {
+                    System.Diagnostics.Process.Start(ev.textWebPageData.Text);
+                }
+                else if (action == "Open File/Program")
+                {
+                    System.Diagnostics.Process.Start(ev.textOpenFilePath.Text, ev.textOpenFileArgs.Text);
+                }
+                else if (action == "Shutdown")
+                {
+                    sht.ShutDown(ev.isStartupComplete);
+                }
+                else if (action == "Restart")
+                {
+                    sht.Restart(ev.isStartupComplete);
+                }
+                else if (action == "Log Off")
+                {
+                    sht.LogOff(ev.isStartupComplete);
+                }
+                else if (action == "Sleep")
+                {
+                    sht.DLGviH80Ke(ev.isStartupComplete);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Start-up state shared with the UI-thread steps of InitializeStartup.
+        /// </summary>
+        private sealed class UpdateState
+        {
+            public MainWindow aq;
+            public int[] i;
+            public string lockPasswordVal;
+            public string updaterVersion;
+
+            /// <summary>
+            /// With the password lock on, asks for the password; a wrong one ends the program.
+            /// </summary>
+            public void ar()
+            {
+                if (!aq.IsInitialized)
+                {
+                    return;
+                }
+                string password = Microsoft.VisualBasic.Interaction.InputBox("Please enter the password.", "Shutdown Timer", "");
+                if (Settings.EncryptText(password) != lockPasswordVal)
+                {
+                    MessageBox.Show("The password is incorrect.", "", MessageBoxButton.OK, MessageBoxImage.Error);
+                    Application.Current.Shutdown();
+                }
+            }
+
+            public void at()
+            {
+                aq.appVersionInfo = FileVersionInfo.GetVersionInfo(System.Windows.Forms.Application.ExecutablePath);
+                string updaterPath = AppDomain.CurrentDomain.BaseDirectory + "Updater.exe";
+                if (File.Exists(updaterPath))
+                {
+                    updaterVersion = FileVersionInfo.GetVersionInfo(updaterPath).FileVersion;
+                }
+                aq.updaterVersionText = updaterVersion;
+                aq.labelAppVersion.Content = aq.appVersionInfo.FileVersion;
+                aq.labelUpdaterVersion.Content = updaterVersion;
+            }
+
+            public void au()
+            {
+                aq.comboAdapters.Items.Add(aq.NetworkAdapters[i[0]]);
+                i[0]++;
+            }
+        }
+
+        private sealed class RunErrorContext
+        {
+            public UpdateState av;
+            public Exception ex;
+
+            public void aw()
+            {
+                MessageBox.Show(av.aq, ex.Message, GetResourceString(GetLangResourceManager(), "detailError"), MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
+        /// <summary>
+        /// Reads the options PushSettingsUpdate saves, on the UI thread.
+        /// </summary>
+        private sealed class UpdateContext
+        {
+            public MainWindow eb;
+            public Dictionary<string, string> data;
+            public string webpageData, fileLoc, fileArg, dateData, timeData, ignoreData;
+            public string CPUUC, CPUUL, CPUUD, memc, mema, memd, cputC, cputT, cputD;
+            public string netC, netChoice, netS, netD, procP, procC, procD, gMin;
+
+            public void ec()
+            {
+                data.Add("value", eb.comboAction.Text);
+            }
+
+            public void ed()
+            {
+                webpageData = eb.textWebPageData.Text;
+            }
+
+            public void ee()
+            {
+                fileLoc = eb.textOpenFilePath.Text;
+                fileArg = eb.textOpenFileArgs.Text;
+            }
+
+            public void ef()
+            {
+                dateData = eb.textDate.Text;
+                timeData = eb.textTimeTime.Text;
+                ignoreData = eb.checkIgnoreDate.IsChecked == true ? "1" : "0";
+            }
+
+            public void eg()
+            {
+                CPUUC = eb.comboCPUUCondition.Text;
+                CPUUL = eb.textCPUUValue.Text;
+                CPUUD = eb.textCPUUMinutes.Text;
+            }
+
+            public void eh()
+            {
+                memc = eb.comboMemCondition.Text;
+                mema = eb.textMemValue.Text;
+                memd = eb.textMemMinutes.Text;
+            }
+
+            public void ei()
+            {
+                cputC = eb.comboCPUTCondition.Text;
+                // Index 0 is "TJMax"; otherwise the typed temperature is kept.
+                cputT = eb.textCPUTValue.SelectedIndex == 0 ? "TJMax" : eb.txtCPUTempValue.Text;
+                cputD = eb.txtCPUTMinutes.Text;
+            }
+
+            public void ej()
+            {
+                netC = eb.comboNetworkCondition.Text;
+                netChoice = eb.comboNetworkChoice.Text;
+                netS = eb.textNetworkValue.Text;
+                netD = eb.textNetworkMinutes.Text;
+            }
+
+            public void ek()
+            {
+                procP = eb.comboProcess.Text;
+                procC = eb.comboProcessCondition.Text;
+                procD = eb.textProcessMinutes.Text;
+            }
+
+            public void el()
+            {
+                gMin = eb.textGlobalMinutes.Text;
+            }
+        }
+
+        private sealed class CpuUsageState
+        {
+            public string data;
+            public MainWindow en;
+
+            public void eo()
+            {
+                en.labelCPUU.Content = data + "%";
+            }
+        }
+
+        private sealed class MemUsageState
+        {
+            public string data;
+            public MainWindow ep;
+
+            public void eq()
+            {
+                ep.labelMem.Content = data + " MB";
+            }
+        }
+
+        private sealed class CpuTempState
+        {
+            public string data;
+            public string tempType;
+            public MainWindow er;
+
+            public void es()
+            {
+                er.labelCPUT.Content = data;
+                er.labelTempType.Text = tempType;
+            }
+        }
+
+        private sealed class IdleTimeState
+        {
+            public string data;
+            public MainWindow et;
+
+            public void eu()
+            {
+                et.lblIdleCounter.Content = data + " Seconds";
+                et.labelIdleCntr.Content = data + " Seconds";
+            }
+        }
+
+        /// <summary>
+        /// The final countdown: the global minutes in seconds, shown as m:s.
+        /// </summary>
+        private abstract class CountdownState
+        {
+            public int setTimer;
+            protected MainWindow Owner;
+
+            protected void ReadGlobalMinutes()
+            {
+                Owner.lblTimerStatus.Content = "Timer Running";
+                setTimer = Convert.ToInt32(Owner.textGlobalMinutes.Text) * 60;
+            }
+
+            protected void ShowCounter()
+            {
+                Owner.lblTimerCounter.Content = setTimer / 60 + ":" + setTimer % 60;
+            }
+        }
+
+        private sealed class ShutdownCountdownState : CountdownState
+        {
+            public MainWindow dr { set { Owner = value; } }
+            public void ds() { ReadGlobalMinutes(); }
+            public void dt() { ShowCounter(); }
+        }
+
+        private sealed class UpdateCheckState : CountdownState
+        {
+            public MainWindow du { set { Owner = value; } }
+            public void dv() { ReadGlobalMinutes(); }
+            public void dw() { ShowCounter(); }
+        }
+
+        private sealed class MinuteTimerState : CountdownState
+        {
+            public MainWindow MinuteWindow { set { Owner = value; } }
+            public void StartMinuteTimer() { ReadGlobalMinutes(); }
+            public void UpdateMinuteCounter() { ShowCounter(); }
+        }
+
+        private sealed class ShutdownTickState : CountdownState
+        {
+            public MainWindow TimerWindow { set { Owner = value; } }
+            public void StartRunningTimer() { ReadGlobalMinutes(); }
+            public void UpdateRunCounter() { ShowCounter(); }
+        }
+
+        private sealed class TimerStartState : CountdownState
+        {
+            public MainWindow StartWindow { set { Owner = value; } }
+            public void StartTimerDisplay() { ReadGlobalMinutes(); }
+            public void UpdateStartCounter() { ShowCounter(); }
+        }
+
+        private sealed class IdleTickState : CountdownState
+        {
+            public MainWindow ParseWindow { set { Owner = value; } }
+            public void ParseCountdownMinutes() { ReadGlobalMinutes(); }
+            public void UpdateCountdownCounter() { ShowCounter(); }
+        }
+
+        private sealed class DateTickState : CountdownState
+        {
+            public MainWindow TickerWindow { set { Owner = value; } }
+            public void ParseTickerMinutes() { ReadGlobalMinutes(); }
+            public void UpdateTickerCounter() { ShowCounter(); }
+        }
+
+        private sealed class MinutesLabelUpdater : CountdownState
+        {
+            public MainWindow LabelWindow { set { Owner = value; } }
+            public void ParseLabelMinutes() { ReadGlobalMinutes(); }
+            public void UpdateLabelCounter() { ShowCounter(); }
+        }
+
+        private sealed class CancelTickState : CountdownState
+        {
+            public MainWindow CancelWindow { set { Owner = value; } }
+            public void StartCancelCountdown() { ReadGlobalMinutes(); }
+            public void UpdateCancelCounter() { ShowCounter(); }
+        }
+
+        private sealed class LicenseTickState : CountdownState
+        {
+            public MainWindow LicenseWindow { set { Owner = value; } }
+            public void StartLicenseCountdown() { ReadGlobalMinutes(); }
+            public void UpdateLicenseCounter() { ShowCounter(); }
+        }
+    }
+}
