@@ -2,6 +2,9 @@ using System;
 using LicenseValidation;
 using Xunit;
 
+// Mono has been seen to crash when test classes first load the program's assemblies in parallel.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ShutdownTimer.Tests
 {
     public class LicenseValidatorTests
