@@ -65,16 +65,30 @@ namespace ShutdownTimer.Tests
             CounterTracker loopback = adapters.FirstOrDefault(a => a.Name == "lo") ?? adapters[0];
 
             monitor.AddMonitor(loopback);
-            SendOverLoopback();
-            Thread.Sleep(2500);
-            Assert.True(loopback.GetDelta() > 0 || loopback.Name != "lo", "no received bytes counted on lo");
+            // Each refresh, once a second, keeps the bytes counted since the one before.
+            bool counted = SendUntil(() => loopback.GetDelta() > 0, TimeSpan.FromSeconds(6));
+            Assert.True(counted || loopback.Name != "lo", "no received bytes counted on lo");
 
             monitor.ClearMonitors();
             Thread.Sleep(1200);
             long delta = loopback.GetDelta();
-            SendOverLoopback();
-            Thread.Sleep(1500);
+            SendUntil(() => false, TimeSpan.FromSeconds(2.5));
             Assert.Equal(delta, loopback.GetDelta());
+        }
+
+        private static bool SendUntil(Func<bool> done, TimeSpan timeout)
+        {
+            DateTime end = DateTime.Now + timeout;
+            while (DateTime.Now < end)
+            {
+                SendOverLoopback();
+                Thread.Sleep(200);
+                if (done())
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         private static void SendOverLoopback()
