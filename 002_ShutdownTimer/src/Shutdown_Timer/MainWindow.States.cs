@@ -38,9 +38,17 @@ namespace Shutdown_Timer
                 }
             }
 
+            /// <summary>
+            /// Shows the time the condition has still to hold, e.g. 65 seconds as 1:5.
+            /// </summary>
+            private void ShowMonitoringFor(string what)
+            {
+                Owner.lblTimerStatus.Content = "Monitoring " + what + " for " + tickTimer / 60 + ":" + tickTimer % 60;
+            }
+
             public void ShowCpuAboveCountdown()
             {
-                Owner.lblTimerStatus.Content = "Monitoring CPU Usage for " + tickTimer / 60 + ":" + tickTimer % 60;
+                ShowMonitoringFor("CPU Usage");
             }
 
             public void ShowWaitingCpuAboveStatus()
@@ -50,7 +58,7 @@ namespace Shutdown_Timer
 
             public void ShowCpuBelowCountdown()
             {
-                Owner.lblTimerStatus.Content = "Monitoring CPU Usage for " + tickTimer / 60 + ":" + tickTimer % 60;
+                ShowMonitoringFor("CPU Usage");
             }
 
             public void ShowWaitingCpuBelowStatus()
@@ -67,7 +75,7 @@ namespace Shutdown_Timer
 
             public void ShowCpuTempAboveCountdown()
             {
-                Owner.lblTimerStatus.Content = "Monitoring CPU Temperature for " + tickTimer / 60 + ":" + tickTimer % 60;
+                ShowMonitoringFor("CPU Temperature");
             }
 
             public void ShowWaitingCpuTempAboveStatus()
@@ -77,7 +85,7 @@ namespace Shutdown_Timer
 
             public void ShowCpuTempBelowCountdown()
             {
-                Owner.lblTimerStatus.Content = "Monitoring CPU Temperature for " + tickTimer / 60 + ":" + tickTimer % 60;
+                ShowMonitoringFor("CPU Temperature");
             }
 
             public void ShowWaitingCpuTempBelowStatus()
@@ -94,7 +102,7 @@ namespace Shutdown_Timer
 
             public void ShowMemoryAboveCountdown()
             {
-                Owner.lblTimerStatus.Content = "Monitoring Memory Usage for " + tickTimer / 60 + ":" + tickTimer % 60;
+                ShowMonitoringFor("Memory Usage");
             }
         }
 
