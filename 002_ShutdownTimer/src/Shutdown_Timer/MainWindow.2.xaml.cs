@@ -45,8 +45,8 @@ namespace Shutdown_Timer
             // callbacks below have something to update.
             InvokeOnDispatcher(GetDispatcher(this), new UiAction(schedCtrl.InitializeTaskList), new object[0]);
 
-            // The loop exits on cancellation of FirstRunWorker, not of TimerWorker. Starting the
-            // final countdown does not stop this loop, except in the branches that return.
+            // The loop exits on cancellation of FirstRunWorker, not of TimerWorker. Every branch
+            // that starts the final countdown returns, so no later pass adds it again.
             while (!IsWorkerCancellationPending(FirstRunWorker))
             {
                 // This one-second sleep is what makes each tickTimer decrement equal one second.
@@ -225,6 +225,7 @@ namespace Shutdown_Timer
                                     {
                                         StartWorker(TimerWorker);
                                     }
+                                    return;
                                 }
                                 else
                                 {
@@ -260,6 +261,7 @@ namespace Shutdown_Timer
                                     {
                                         StartWorker(TimerWorker);
                                     }
+                                    return;
                                 }
                                 else
                                 {
@@ -302,6 +304,7 @@ namespace Shutdown_Timer
                                     {
                                         StartWorker(TimerWorker);
                                     }
+                                    return;
                                 }
                                 else
                                 {
@@ -331,6 +334,7 @@ namespace Shutdown_Timer
                                     {
                                         StartWorker(TimerWorker);
                                     }
+                                    return;
                                 }
                                 else
                                 {
@@ -373,6 +377,7 @@ namespace Shutdown_Timer
                                     {
                                         StartWorker(TimerWorker);
                                     }
+                                    return;
                                 }
                                 else
                                 {
@@ -402,6 +407,7 @@ namespace Shutdown_Timer
                                     {
                                         StartWorker(TimerWorker);
                                     }
+                                    return;
                                 }
                                 else
                                 {
@@ -434,7 +440,6 @@ namespace Shutdown_Timer
                     {
                         AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(PowerCountdownWork));
                         // If the worker is already busy, DoWork returns and polling ends here.
-                        // This differs from the other modules, which keep looping.
                         if (IsWorkerBusy(TimerWorker))
                         {
                             return;
@@ -497,6 +502,7 @@ namespace Shutdown_Timer
                                     {
                                         StartWorker(TimerWorker);
                                     }
+                                    return;
                                 }
                                 else
                                 {
@@ -526,6 +532,7 @@ namespace Shutdown_Timer
                                     {
                                         StartWorker(TimerWorker);
                                     }
+                                    return;
                                 }
                                 else
                                 {
@@ -567,6 +574,7 @@ namespace Shutdown_Timer
                                     {
                                         StartWorker(TimerWorker);
                                     }
+                                    return;
                                 }
                                 else
                                 {
@@ -601,6 +609,7 @@ namespace Shutdown_Timer
                                 {
                                     StartWorker(TimerWorker);
                                 }
+                                return;
                             }
                             else
                             {

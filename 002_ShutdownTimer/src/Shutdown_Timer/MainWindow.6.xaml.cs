@@ -102,9 +102,8 @@ namespace Shutdown_Timer
         #region Network Adapters Timer
         private void OnAdapterListLoaded(object sender, EventArgs e)
         {
-            // Index 0 is skipped, so nothing is started until a real adapter entry at index 1 or
-            // above is chosen.
-            if (comboAdapters.SelectedIndex < 1) return;
+            // Nothing is started until an adapter is chosen; index 0 is the first adapter.
+            if (comboAdapters.SelectedIndex < 0) return;
 
             ExecuteItemAction(AdapterSearcher);
             ProcessItemWith(AdapterSearcher, NetworkAdapters[comboAdapters.SelectedIndex]);
@@ -131,6 +130,12 @@ namespace Shutdown_Timer
 
                 cpuTempThreshold = ReadFirstMetric(adapter);
                 tempValue = ReadSecondMetric(adapter);
+                // The page shows both readings in the form the timer page's speed status uses.
+                this.Dispatcher.Invoke(new Action(() =>
+                {
+                    labelDownloadSpeed.Content = "Download Speed: " + RoundDecimal(ConvertDoubleToDecimal(cpuTempThreshold), 2) + " kbps";
+                    labelUploadSpeed.Content = "Upload Speed: " + RoundDecimal(ConvertDoubleToDecimal(tempValue), 2) + " kbps";
+                }), new object[0]);
                 // Sampling every 500 ms keeps the polling loop from spinning a core.
                 Thread.Sleep(500); // Delay here
             }

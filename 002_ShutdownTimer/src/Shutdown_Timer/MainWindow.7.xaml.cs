@@ -261,8 +261,13 @@ namespace Shutdown_Timer
 				{
 					newTaskIndex = listTasks.SelectedIndex;
 					// Moving down past the last row, or with nothing selected, gives an index the
-					// collection rejects with ArgumentOutOfRangeException, caught below.
+					// collection rejects with ArgumentOutOfRangeException, caught below. Past the
+					// last row Move would remove the task before failing, so that move is refused first.
 					oldTaskIndex = listTasks.SelectedIndex + 1;
+					if (oldTaskIndex >= tasks.Count)
+					{
+						throw new ArgumentOutOfRangeException("b");
+					}
 
 					TasksCollection.Move(newTaskIndex, oldTaskIndex);
 				}
@@ -281,8 +286,13 @@ namespace Shutdown_Timer
 				{
 					newTaskIndex = listTasks.SelectedIndex;
 
-					// At the top row this becomes -1; the same catch rule applies.
+					// At the top row this becomes -1, which is refused before Move removes the task;
+					// the same catch rule applies.
 					oldTaskIndex = listTasks.SelectedIndex - 1;
+					if (oldTaskIndex < 0)
+					{
+						throw new ArgumentOutOfRangeException("b");
+					}
 
 					TasksCollection.Move(newTaskIndex, oldTaskIndex);
 

@@ -361,10 +361,10 @@ namespace Shutdown_Timer
                                     comboAdapters.Text = value;
 
                                     // Setting Text selects a matching item, or leaves
-                                    // SelectedIndex at -1 when nothing matches. Index 0 is
-                                    // excluded too. NetworkAdapters is read at the same index as
-                                    // the combo, so both lists must stay in the same order.
-                                    if (comboAdapters.SelectedIndex >= 1)
+                                    // SelectedIndex at -1 when nothing matches. NetworkAdapters
+                                    // is read at the same index as the combo, so both lists must
+                                    // stay in the same order.
+                                    if (comboAdapters.SelectedIndex >= 0)
                                     {
                                         ExecuteItemAction(AdapterSearcher);
                                         ProcessItemWith(AdapterSearcher, NetworkAdapters[comboAdapters.SelectedIndex]);
