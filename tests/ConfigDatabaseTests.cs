@@ -35,6 +35,18 @@ namespace ShutdownTimer.Tests
         }
 
         [Fact]
+        public void ShippedConfigAppliesTheThemeBeforeTheSchemeAndLocksWithTheEmptyPassword()
+        {
+            // Start-up applies the Appearence rows as this query gives them; ChangeScheme needs the theme first.
+            DataTable appearence = database.ExecuteQuery("SELECT * FROM Appearence");
+            Assert.Equal(new[] { "controlTheme", "colourScheme" }, appearence.Rows.Cast<DataRow>().Select(r => (string)r["key"]));
+
+            // The lock compares the hash of what is typed, made as Settings.EncryptText makes it.
+            string emptyHash = BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(new byte[0]));
+            Assert.Equal(emptyHash, database.QueryScalar("SELECT value FROM Privacy WHERE key = \"lockPassword\""));
+        }
+
+        [Fact]
         public void SettingsRowIsUpdatedByItsId()
         {
             string id = database.QueryScalar("SELECT id FROM General WHERE key = \"forceClose\"");

@@ -209,7 +209,7 @@ namespace Shutdown_Timer
                         }
                         // Active Profile
                         else if (key == "autoProfile") {
-                            if (!string.IsNullOrEmpty(RefToMain.OptionsText)) {
+                            if (!string.IsNullOrEmpty(comboProfileSelect.Text)) {
                                 Values.Add("value", comboProfileSelect.Text);
                                 Values.Add("key", key);
 
@@ -314,7 +314,7 @@ namespace Shutdown_Timer
 
                             dbAccess.Update("Appearence", Values, string.Format("id = {0}", idValue));
 
-                            RefToMain.updateVersion = comboControlTheme.Text;
+                            RefToMain.CurrentTheme = comboControlTheme.Text;
                         }
                     }
 
@@ -423,7 +423,8 @@ namespace Shutdown_Timer
                                 RefToMain.IsInitialized = false;
                             }
                         }
-                        else if (key == "lockPassword") {
+                        // The stored password changes only when one was typed.
+                        else if (key == "lockPassword" && textPassword.Password.Length > 0) {
                             Values.Add("value", EncryptText(textPassword.Password));
                             Values.Add("key", key);
 
@@ -448,6 +449,7 @@ namespace Shutdown_Timer
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e) {
+            this.Close();
         }
 
         private void btnChooseLanguage_Click(object sender, RoutedEventArgs e) {
