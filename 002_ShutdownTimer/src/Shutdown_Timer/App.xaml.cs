@@ -11,9 +11,8 @@ namespace Shutdown_Timer
     {
         public App()
         {
-            // Both subscriptions route dispatcher errors to the same report handler.
+            // One subscription, so one crash shows one report.
             this.Dispatcher.UnhandledException += OnUnhandledException;
-            this.DispatcherUnhandledException += OnUnhandledException;
         }
 
         private void OnUnhandledException(object sender,

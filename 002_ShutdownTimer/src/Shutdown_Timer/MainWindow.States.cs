@@ -307,11 +307,13 @@ namespace Shutdown_Timer
 
             /// <summary>
             /// With the password lock on, asks for the password; a wrong one ends the program.
+            /// With no lock, or after the right password, shows the window.
             /// </summary>
             public void ar()
             {
                 if (!aq.IsInitialized)
                 {
+                    aq.Show();
                     return;
                 }
                 string password = Microsoft.VisualBasic.Interaction.InputBox("Please enter the password.", "Shutdown Timer", "");
@@ -319,7 +321,9 @@ namespace Shutdown_Timer
                 {
                     MessageBox.Show("The password is incorrect.", "", MessageBoxButton.OK, MessageBoxImage.Error);
                     Application.Current.Shutdown();
+                    return;
                 }
+                aq.Show();
             }
 
             public void at()

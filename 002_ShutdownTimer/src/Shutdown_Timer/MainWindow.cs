@@ -154,6 +154,10 @@ namespace Shutdown_Timer
                 IsRefreshing = true;
             }
 
+            // The time box and the process list are filled before the remembered options are
+            // applied, so a remembered time and process are what the page shows.
+            Dispatcher.Invoke(new UiAction(SetTimeText));
+            Dispatcher.Invoke(new UiAction(PopulateProcessList));
             Dispatcher.Invoke(new UiAction(LoadSettingsFromDatabase));
 
             ////////////////////////////////////////////////////////////////////////////////
@@ -172,10 +176,13 @@ namespace Shutdown_Timer
             }
 
             Dispatcher.Invoke(new UiAction(state.ar));
-            Dispatcher.Invoke(new UiAction(SetTimeText));
 
             ////////////////////////////////////////////////////////////////////////////////
             // UPDATES
+
+            // appVersionInfo, which CheckForUpdates reads, is set before the worker can start.
+            state.updaterVersion = null;
+            Dispatcher.Invoke(new UiAction(state.at));
 
             UpdateWorker = new BackgroundWorker();
             UpdateWorker.DoWork += CheckForUpdates;
@@ -189,17 +196,14 @@ namespace Shutdown_Timer
                 UpdateWorker.RunWorkerAsync();
             }
 
-            state.updaterVersion = null;
-            Dispatcher.Invoke(new UiAction(state.at));
-
             ////////////////////////////////////////////////////////////////////////////////
             // NETWORK ADAPTERS
 
             AdapterSearcher = new NetworkTrafficMonitor();
             NetworkAdapters = (PerformanceCounters.CounterTracker[])ReadTargetValue(AdapterSearcher);
 
-            // With no adapters the method returns here. Process list loading, the tray icon, the
-            // second timer worker and the processor details are then never set up.
+            // With no adapters the method returns here. The tray icon, the second timer worker
+            // and the processor details are then never set up.
             if (NetworkAdapters.Length == 0)
             {
                 Dispatcher.Invoke(new UiAction(LoadNetworkAdapters));
@@ -217,8 +221,6 @@ namespace Shutdown_Timer
             {
                 Dispatcher.Invoke(adapterAction);
             }
-
-            Dispatcher.Invoke(new UiAction(PopulateProcessList));
 
             // Contextmenu
             ContextMenu iconContextMenu = new ContextMenu();

@@ -176,7 +176,7 @@ namespace Shutdown_Timer
                 System.Windows.Application.Current.Shutdown(Environment.ExitCode);
             }
 
-            // The window starts hidden. It is not shown anywhere in this constructor.
+            // The window starts hidden. The start-up's lock step (UpdateState.ar) shows it.
             Hide();
 
             // License and Settings are readonly, so they can only be assigned here. If either
