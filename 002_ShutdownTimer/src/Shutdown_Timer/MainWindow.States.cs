@@ -311,17 +311,15 @@ namespace Shutdown_Timer
             /// </summary>
             public void ar()
             {
-                if (!aq.IsInitialized)
+                if (aq.IsInitialized)
                 {
-                    aq.Show();
-                    return;
-                }
-                string password = Microsoft.VisualBasic.Interaction.InputBox("Please enter the password.", "Shutdown Timer", "");
-                if (Settings.EncryptText(password) != lockPasswordVal)
-                {
-                    MessageBox.Show("The password is incorrect.", "", MessageBoxButton.OK, MessageBoxImage.Error);
-                    Application.Current.Shutdown();
-                    return;
+                    string password = Microsoft.VisualBasic.Interaction.InputBox("Please enter the password.", "Shutdown Timer", "");
+                    if (Settings.EncryptText(password) != lockPasswordVal)
+                    {
+                        MessageBox.Show("The password is incorrect.", "", MessageBoxButton.OK, MessageBoxImage.Error);
+                        Application.Current.Shutdown();
+                        return;
+                    }
                 }
                 aq.Show();
             }
