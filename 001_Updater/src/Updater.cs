@@ -45,6 +45,7 @@ namespace Updater
                     RunElevated(System.Windows.Forms.Application.ExecutablePath);
                     Close();
                     Application.Current.Shutdown(0);
+                    return;
                 }
             }
             _fileVersion = FileVersionInfo.GetVersionInfo("Shutdown Timer.exe");
@@ -56,6 +57,9 @@ namespace Updater
             var processInfo = new ProcessStartInfo();
             processInfo.Verb = "runas";
             processInfo.FileName = fileName;
+            // Relative paths (the version file, the portable flag, the downloads) resolve against
+            // the updater's own folder in the elevated copy too.
+            processInfo.WorkingDirectory = System.IO.Path.GetDirectoryName(fileName);
             try
             {
                 Process.Start(processInfo);
@@ -108,6 +112,7 @@ namespace Updater
                         }));
                     }
                 };
+            _worker.RunWorkerCompleted += OnWorkerFailed;
             _worker.RunWorkerAsync();
         }
 
@@ -190,15 +195,18 @@ namespace Updater
 
         public bool FindAndKillProcess(string name)
         {
+            bool killed = false;
             foreach (Process clsProcess in Process.GetProcesses())
             {
                 if (clsProcess.ProcessName.StartsWith(name))
                 {
+                    // Each instance is waited for, so its files are free before the download.
                     clsProcess.Kill();
-                    return true;
+                    clsProcess.WaitForExit();
+                    killed = true;
                 }
             }
-            return false;
+            return killed;
         }
 
         private static bool IsProcessOpen(string name)
@@ -240,7 +248,8 @@ namespace Updater
                         }
                         var wc = new WebClient();
                         _data = wc.DownloadString(url);
-                        _lines = Regex.Split(_data, "\n");
+                        // A final line end or CR-LF line ends give no empty or CR-ended names.
+                        _lines = Regex.Split(_data.Trim(), "\r?\n");
                     }
                     catch (Exception)
                     {
@@ -254,9 +263,23 @@ namespace Updater
                                         Environment.Exit(0);
                                     }));
                     }
+                    // Each listed name is written relative to the update folder, so a name that
+                    // leads out of it stops the update before any file is written.
+                    string folder = System.IO.Path.GetFullPath(".\\");
+                    if (_lines.Skip(1).Any(name => !System.IO.Path.GetFullPath(name).StartsWith(folder, StringComparison.OrdinalIgnoreCase)))
+                    {
+                        throw new IOException("The update list names a file outside the update folder.");
+                    }
                     var client = new WebClient();
+                    var downloaded = new AutoResetEvent(false);
+                    Exception downloadError = null;
 
                     client.DownloadProgressChanged += ClientDownloadProgressChanged;
+                    client.DownloadFileCompleted += (sender, args) =>
+                        {
+                            downloadError = args.Error;
+                            downloaded.Set();
+                        };
 
                     int i = 1;
                     while (i < _lines.Length)
@@ -280,13 +303,16 @@ namespace Updater
                                 }
                                 break;
                         }
-                        Dispatcher.Invoke(new UIDelegate(() => _progVal = progressDownload.Value));
-                        if (Math.Abs(_progVal - 100) < Double.Epsilon)
+                        // The next file starts once this one has completed: progress reports can come
+                        // late, twice at 100, or never reach 100 when the server sends no length.
+                        downloaded.WaitOne();
+                        if (downloadError != null)
                         {
-                            i++;
-                            _progVal = 0;
-                            Dispatcher.Invoke(new UIDelegate(() => progressDownload.Value = 0));
+                            throw downloadError;
                         }
+                        i++;
+                        _progVal = 0;
+                        Dispatcher.Invoke(new UIDelegate(() => progressDownload.Value = 0));
                     }
                     client.DownloadProgressChanged -= ClientDownloadProgressChanged;
                     if (Math.Abs(_progVal - 0) < Double.Epsilon)
@@ -306,7 +332,20 @@ namespace Updater
                     }
                     
             };
+            _worker.RunWorkerCompleted += OnWorkerFailed;
             _worker.RunWorkerAsync();
+        }
+
+        // A version check or download that fails tells the user, as a failed update list does.
+        private void OnWorkerFailed(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                MessageBox.Show(
+                    @"There seems to be a problem connecting to the update server, please try again later or contact Northwind Software",
+                    "", MessageBoxButton.OK, MessageBoxImage.Warning);
+                Environment.Exit(0);
+            }
         }
 
         private void ClientDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
