@@ -22,7 +22,8 @@ namespace Configuration
         public NetworkTrafficMonitor()
         {
             counters = new ArrayList();
-            monitored = new ArrayList();
+            // Synchronized, since the timer reads it on a thread-pool thread.
+            monitored = ArrayList.Synchronized(new ArrayList());
             InitializeCounters();
 
             timer = new System.Timers.Timer(1000);
@@ -57,9 +58,9 @@ namespace Configuration
 
         private void RefreshAll(object sender, ElapsedEventArgs e)
         {
-            // Runs on a thread-pool thread, so it can overlap with Add, Remove or Clear changing
-            // the ArrayList.
-            foreach (CounterTracker item in monitored)
+            // Runs on a thread-pool thread, so it walks a copy taken under the list's lock while
+            // Add, Remove or Clear may change the list.
+            foreach (CounterTracker item in monitored.ToArray())
             {
                 item.Refresh();
             }

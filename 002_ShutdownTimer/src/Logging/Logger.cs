@@ -13,7 +13,7 @@ namespace Logging
 		/// <summary>
 		/// Флаг, отображающий нужно ли проводить запись лога.
 		/// </summary>
-		private static bool _logging;
+		private static bool _logging = true;
 
 		/// <summary>
 		/// Инициализирует экземпляр класса <see cref="Logger"/>.
@@ -31,10 +31,9 @@ namespace Logging
 			// current working directory.
 			string result = AppDomain.CurrentDomain.BaseDirectory;
 
-			// In portable mode the returned path is relative, so it resolves against the current
-			// working directory, which need not be the program folder.
+			// In portable mode the log sits beside the marker, in the program folder.
 			if ( File.Exists( result + "\\portable" ) )
-				return "log.txt";
+				return Path.Combine( result, "log.txt" );
 
 			return
 				Environment.GetFolderPath( Environment.SpecialFolder.ApplicationData ) +
@@ -47,8 +46,7 @@ namespace Logging
 		/// <param name="message">Сообщение.</param>
 		public static void LogMessage( object message )
 		{
-			// _logging is never set in this class, so every Log method returns here until
-			// something else sets it to true.
+			// Every Log method returns here while _logging is false.
 			if ( _logging == false )
 				return;
 

@@ -247,14 +247,16 @@ namespace Shutdown_Timer
                 if (iconResource != null)
                 {
                     // If the resource is not found the icon is simply left unset. Only an
-                    // exception reports an error and requests application shutdown.
+                    // exception reports an error, requests application shutdown on the UI thread
+                    // and ends the start-up.
                     trayIcon.Icon = new System.Drawing.Icon(iconResource.Stream);
                 }
             }
             catch (Exception)
             {
                 ShowMessageBox(GetResourceString(GetLangResourceManager(), "codeAppIconError"), GetResourceString(GetLangResourceManager(), "detailError"), MessageBoxButton.OK, MessageBoxImage.Error);
-                Application.Current.Shutdown();
+                Dispatcher.Invoke(new UiAction(Application.Current.Shutdown));
+                return;
             }
 
             // The tray icon is created hidden.
