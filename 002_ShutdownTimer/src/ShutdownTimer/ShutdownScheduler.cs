@@ -55,15 +55,14 @@ namespace ShutdownTimer
             fileTime.dwLowDateTime = (int) (dueTime & 4294967295L);
             fileTime.dwHighDateTime = (int) (dueTime >> 32);
 
-            // The completion routine runs only when the thread that set the timer is in an
-            // alertable wait, and the delegate must stay alive until then.
             var callback = new LaunchCallback(launcher.Launch);
             // The wait thread runs the chosen program once the timer has fired; with no program
-            // chosen the timer only wakes the system.
+            // chosen the timer only wakes the system. The static field keeps the delegate alive.
             launchCallback = string.IsNullOrEmpty(launcher.path) ? null : callback;
             timerHandle = CreateWaitableTimer(IntPtr.Zero, false, "WaitableTimer");
-            // resume is true so the timer can wake the system from sleep when it fires.
-            SetWaitableTimer(timerHandle, ref fileTime, 0, callback, IntPtr.Zero, true);
+            // resume is true so the timer can wake the system from sleep when it fires. No
+            // completion routine is queued: it would run only on an alertable wait of this thread.
+            SetWaitableTimer(timerHandle, ref fileTime, 0, null, IntPtr.Zero, true);
 
             // The wait runs on its own thread so the constructor returns without blocking.
             var thread = new Thread(WaitForTimer);

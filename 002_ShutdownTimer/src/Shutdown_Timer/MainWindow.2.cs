@@ -22,12 +22,16 @@ namespace Shutdown_Timer
 
                 while (true)
                 {
+                    // A cancel ends the wait for the memory condition too.
                     while (!(Owner.availableRam > Convert.ToDouble((string)Owner.tasks[currentTask[0]].SecondValue)))
                     {
+                        if (Owner.TimerWorker.CancellationPending)
+                        {
+                            return;
+                        }
                     }
                     Owner.Dispatcher.Invoke(new UiAction(ShowRunningTimerStatus));
-                    // Cancellation is honoured only once per counted second, after the memory
-                    // condition is met again.
+                    // Cancellation is also honoured once per counted second.
                     if (Owner.TimerWorker.CancellationPending == true)
                     {
                         Owner.TimerWorker.CancelAsync();
@@ -73,6 +77,10 @@ namespace Shutdown_Timer
                     // countdown only ticks while available RAM stays below the threshold.
                     while (!(Owner.availableRam < Convert.ToDouble((string)Owner.tasks[currentTask[0]].SecondValue)))
                     {
+                        if (Owner.TimerWorker.CancellationPending)
+                        {
+                            return;
+                        }
                     }
                     Owner.Dispatcher.Invoke(new UiAction(ShowRunningTimerLabel));
                     if (Owner.TimerWorker.CancellationPending == true)

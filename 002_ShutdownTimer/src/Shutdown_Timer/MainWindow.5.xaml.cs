@@ -134,9 +134,9 @@ namespace Shutdown_Timer
         }
         private void SendFeedback(object sender, RoutedEventArgs e)
         {
-            // The warning appears only when all three are lacking: no name, no email and fewer
-            // than 5 characters of feedback. Any one of them lets sending go on.
-            if (string.IsNullOrEmpty(textFeedbackName.Text) && string.IsNullOrEmpty(textFeedbackEmail.Text) && textFeedbackFeedback.Text.Length < 5)
+            // The warning appears when there is neither a name nor an email, or fewer than 5
+            // characters of feedback.
+            if ((string.IsNullOrEmpty(textFeedbackName.Text) && string.IsNullOrEmpty(textFeedbackEmail.Text)) || textFeedbackFeedback.Text.Length < 5)
             {
                 MessageBox.Show((string)GetResourceString(GetLangResourceManager(), "codeFeedbackDetail1"), "", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
@@ -187,16 +187,27 @@ namespace Shutdown_Timer
 
             try
             {
-                // SendAsync returns at once; the result arrives later in OnFeedbackSent.
-                smtpClient.SendAsync(mailMessage, "Feedback");
+                // SendAsync returns at once; the result arrives later in OnFeedbackSent, which
+                // disposes the message handed on as the user state.
+                smtpClient.SendAsync(mailMessage, mailMessage);
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+                btnFeedbackSend.IsEnabled = true;
             }
         }
         private void OnFeedbackSent(object sender, AsyncCompletedEventArgs e)
         {
+            ((MailMessage)e.UserState).Dispose();
+            ((SmtpClient)sender).Dispose();
+            // A failed send keeps the form, so the feedback can be sent again.
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+                btnFeedbackSend.IsEnabled = true;
+                return;
+            }
             MessageBox.Show((string)GetResourceString(GetLangResourceManager(), "codeFeedbackDetail2"), "", MessageBoxButton.OK, MessageBoxImage.Information);
             VisualStateManager.GoToElementState(LayoutRoot, "BackHome", true);
             RoutedEventArgs e2 = new RoutedEventArgs();

@@ -120,9 +120,8 @@ namespace Shutdown_Timer
         {
             object adapter = null;
 
-            // This loop never checks CancellationPending, so CancelAsync from the unload handler
-            // only sets the flag and does not end the worker.
-            while (true)
+            // CancelAsync from the unload handler ends the loop at its next pass.
+            while (!TimerWorker2.CancellationPending)
             {
                 // The combo box belongs to the UI thread, so the selected adapter is read through
                 // the dispatcher on every pass; a selection change takes effect on the next loop.
@@ -344,7 +343,7 @@ namespace Shutdown_Timer
 
         private void OnWebPageValidate(object sender, RoutedEventArgs e)
         {
-            if (Regex.IsMatch(textWebPageData.Text, @"^http\://[a-zA-Z0-9\-\.]+\.[a-zA-Z]{2,3}(/\S*)?$"))
+            if (Regex.IsMatch(textWebPageData.Text, @"^https?\://[a-zA-Z0-9\-\.]+\.[a-zA-Z]{2,}(/\S*)?$"))
             {
                 return;
             }
@@ -361,17 +360,16 @@ namespace Shutdown_Timer
         #region Update
         private void OnUpdateCheckClick(object sender, RoutedEventArgs e)
         {
-            // The flag is set before the worker starts and cleared again if a check is already
-            // running, so it only stays set while this request owns the worker.
-            isTaskRunning = true;
+            // The flag is set only when this request starts the worker, so a click during a
+            // running check leaves that check's flag as it is.
             if (!UpdateWorker.IsBusy)
             {
+                isTaskRunning = true;
                 UpdateWorker.RunWorkerAsync();
             }
             else
             {
                 MessageBox.Show(_LangM.GetString("codeUpdateRunning"), "", MessageBoxButton.OK, MessageBoxImage.Information);
-                isTaskRunning = false;
             }
         }
         #endregion

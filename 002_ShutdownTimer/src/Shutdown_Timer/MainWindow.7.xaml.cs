@@ -28,12 +28,18 @@ namespace Shutdown_Timer
 			wakeupDate = ConvertToDateTime(pickerWakeupDate.SelectedDate);
 
 			//' Parse the Time
+			// The time is checked as a Time task's is: a 24-hour time, with or without leading
+			// zeros and seconds; anything else, such as "7:05 PM", is refused with a message.
+			if (ForwardSecondaryCheck(textWakeupTime.Text) == false)
+			{
+				ShowMessageBox("You have entered an invalid time, Please enter a time in the format hh:mm.", string.Empty, MessageBoxButton.OK, MessageBoxImage.Warning);
+				return;
+			}
 			strAlarmDate = wakeupDate.ToString("dd/M/yyyy") + " " + textWakeupTime.Text;
-			// The date part is rendered as "dd/M/yyyy" and parsed back with the same pattern, so
-			// the text box must hold a 24-hour "HH:mm" time; "7:05" or "7:05 PM" makes ParseExact
-			// throw. A null provider means the current culture is used, and it must accept "/" as
-			// the separator.
-			dateAlarm = DateTime.ParseExact(strAlarmDate, "dd/M/yyyy HH:mm", null);
+			// The date part is rendered as "dd/M/yyyy" and parsed back with the same pattern. A
+			// null provider means the current culture is used, and it must accept "/" as the
+			// separator.
+			dateAlarm = DateTime.ParseExact(strAlarmDate, new[] { "dd/M/yyyy H:m", "dd/M/yyyy H:m:s" }, null, System.Globalization.DateTimeStyles.None);
 
 			//' Calculate the Seconds to wait until the alarm
 			dateTimeCurrent = DateTime.Now;

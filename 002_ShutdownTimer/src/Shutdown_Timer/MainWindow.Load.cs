@@ -288,14 +288,13 @@ namespace Shutdown_Timer
 
                                 case "Temp":
                                     // "TJMax" selects the first option and leaves the numeric box
-                                    // alone. Any other value goes to int.Parse with no empty
-                                    // check, so an empty or non-numeric value throws and ends the
-                                    // load. Negative numbers change nothing.
+                                    // alone. An empty value changes nothing, as do negative
+                                    // numbers; non-numeric text throws into the catch.
                                     if (value == "TJMax")
                                     {
                                         textCPUTValue.SelectedIndex = 0;
                                     }
-                                    else if (int.Parse(value) >= 0)
+                                    else if (!string.IsNullOrEmpty(value) && int.Parse(value) >= 0)
                                     {
                                         txtCPUTempValue.Text = value;
                                         textCPUTValue.SelectedIndex = 1;
@@ -456,9 +455,9 @@ namespace Shutdown_Timer
             catch (Exception ex)
             {
                 // Any exception from a lookup, cast or parse ends the whole load here. Rows not
-                // yet read keep their current control values, and the user sees only the stack
-                // trace.
-                MessageBox.Show(ex.StackTrace);
+                // yet read keep their current control values, and the user sees the message and
+                // the stack trace.
+                MessageBox.Show(ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
     }

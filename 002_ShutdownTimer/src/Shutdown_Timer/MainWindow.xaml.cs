@@ -132,9 +132,8 @@ namespace Shutdown_Timer
 
         public MainWindow()
         {
-            // Setup runs unless a file named "portable" sits next to the executable. The later
-            // portable check instead resolves "portable" against the current working directory, so
-            // the two tests can disagree when the app is started from another folder.
+            // Setup runs unless a file named "portable" sits next to the executable; the later
+            // portable check looks in the same folder.
             if (!File.Exists(AppDomain.CurrentDomain.BaseDirectory + "\\portable"))
             {
                 ExecuteInternalSetup();
@@ -142,30 +141,31 @@ namespace Shutdown_Timer
 
             try
             {
-                // A failure here is shown to the user and construction continues. Every named
-                // element used below (TabCPU and the rest) depends on this call having loaded
-                // them.
+                // A failure here is shown to the user and the app quits. Every named element used
+                // below (TabCPU and the rest) depends on this call having loaded them.
                 InitializeComponent();
             }
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Information);
+                System.Windows.Application.Current.Shutdown(Environment.ExitCode);
+                return;
             }
 
-            // Portable mode keeps config.ini and config.db beside the working directory. Installed
-            // mode keeps them under the roaming ApplicationData folder. In both cases, finding
+            // Portable mode keeps config.ini and config.db beside the executable. Installed mode
+            // keeps them under the roaming ApplicationData folder. In both cases, finding
             // config.ini without config.db means the old configuration format, and the app points
-            // the user to the download page and asks to quit.
-            if (File.Exists("portable"))
+            // the user to the download page and quits.
+            if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "\\portable"))
             {
-                if (File.Exists("config.ini") && !File.Exists("config.db"))
+                if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "\\config.ini") && !File.Exists(AppDomain.CurrentDomain.BaseDirectory + "\\config.db"))
                 {
                     System.Windows.MessageBox.Show("The main Shutdown Timer system has been changed, please reinstall Shutdown Timer to get the updated version.", "", MessageBoxButton.OK, MessageBoxImage.Warning);
                     System.Diagnostics.Process.Start("http://www.vendor.example/software/shutdown-timer");
-                    // Application.Shutdown only queues the shutdown. The rest of this constructor
-                    // still runs after it, including creating the database and starting the init
-                    // worker.
+                    // Application.Shutdown only queues the shutdown, so the constructor returns
+                    // before it creates the database or starts the init worker.
                     System.Windows.Application.Current.Shutdown(Environment.ExitCode);
+                    return;
                 }
             }
             else if (File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Galnelia Systems\\Shutdown Timer\\config.ini")
@@ -174,6 +174,7 @@ namespace Shutdown_Timer
                 System.Windows.MessageBox.Show("The main Shutdown Timer system has been changed, please reinstall Shutdown Timer to get the updated version.", "", MessageBoxButton.OK, MessageBoxImage.Warning);
                 System.Diagnostics.Process.Start("http://www.vendor.example/software/shutdown-timer");
                 System.Windows.Application.Current.Shutdown(Environment.ExitCode);
+                return;
             }
 
             // The window starts hidden. The start-up's lock step (UpdateState.ar) shows it.
@@ -247,15 +248,20 @@ namespace Shutdown_Timer
                     finally
                     {
                         System.Windows.MessageBox.Show(GetLangResourceManager().GetString("codePinFixMsgBox"), "", MessageBoxButton.OK, MessageBoxImage.Information);
-                        // The relative name is resolved against the working directory, so the
-                        // restart only finds the executable when the app was started from its own
-                        // folder.
-                        System.Diagnostics.Process.Start("Shutdown Timer.exe");
+                        // The restart names the executable's own path, whatever the working directory.
+                        System.Diagnostics.Process.Start(System.Windows.Forms.Application.ExecutablePath);
                         System.Windows.Application.Current.Shutdown();
                     }
                 }
             }
             catch { }
+            finally
+            {
+                if (key != null)
+                {
+                    key.Close();
+                }
+            }
         }
 
         /// <summary>

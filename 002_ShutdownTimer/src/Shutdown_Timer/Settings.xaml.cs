@@ -72,7 +72,7 @@ namespace Shutdown_Timer
             checkAutoActivate.IsChecked = RefToMain.IsPasswordRequired;
             checkCheckUpdates.IsChecked = RefToMain.IsUpdating;
 
-            if (File.Exists("portable")) {
+            if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "\\portable")) {
                 tabStartup.Visibility = Visibility.Collapsed;
             }
 
@@ -474,8 +474,8 @@ namespace Shutdown_Timer
         private void btnWritePass_Click(object sender, RoutedEventArgs e) {
             string savePath;
 
-            if (File.Exists("portable")) {
-                savePath = "stimer.pwd";
+            if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "\\portable")) {
+                savePath = AppDomain.CurrentDomain.BaseDirectory + "\\stimer.pwd";
             }
             else {
                 savePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
