@@ -445,6 +445,7 @@ namespace Shutdown_Timer
                             return;
                         }
                         StartWorker(TimerWorker);
+                        return;
                     }
                     else
                     {
