@@ -253,15 +253,7 @@ namespace Updater
                     }
                     catch (Exception)
                     {
-                        Dispatcher.Invoke(
-                            new UIDelegate(
-                                () =>
-                                    {
-                                        MessageBox.Show(
-                                            @"There seems to be a problem connecting to the update server, please try again later or contact Northwind Software",
-                                            "", MessageBoxButton.OK, MessageBoxImage.Warning);
-                                        Environment.Exit(0);
-                                    }));
+                        Dispatcher.Invoke(new UIDelegate(ExitOnServerProblem));
                     }
                     // Each listed name is written relative to the update folder, so a name that
                     // leads out of it stops the update before any file is written.
@@ -341,11 +333,16 @@ namespace Updater
         {
             if (e.Error != null)
             {
-                MessageBox.Show(
-                    @"There seems to be a problem connecting to the update server, please try again later or contact Northwind Software",
-                    "", MessageBoxButton.OK, MessageBoxImage.Warning);
-                Environment.Exit(0);
+                ExitOnServerProblem();
             }
+        }
+
+        private static void ExitOnServerProblem()
+        {
+            MessageBox.Show(
+                @"There seems to be a problem connecting to the update server, please try again later or contact Northwind Software",
+                "", MessageBoxButton.OK, MessageBoxImage.Warning);
+            Environment.Exit(0);
         }
 
         private void ClientDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
