@@ -102,7 +102,7 @@ namespace ShutdownTimer
             // The timer is set before the shutdown action runs so the wake-up is already armed.
             ScheduleTimer(seconds, path, arguments);
             var shutdown = new Shutdown();
-            shutdown.DLGviH80Ke(true);
+            shutdown.Sleep(true);
             // Continuous alone clears any earlier system or display requirement set by this
             // thread.
             SetThreadExecutionState(ExecutionState.Continuous);

@@ -88,13 +88,13 @@ namespace Shutdown_Timer
         /// </summary>
         private void TimerCountdownWork(object sender, DoWorkEventArgs e)
         {
-            MinuteTimerState state = new MinuteTimerState();
-            state.MinuteWindow = this;
-            // Zero is only a placeholder; the Invoke below is synchronous, so StartMinuteTimer has
+            CountdownState state = new CountdownState();
+            state.Owner = this;
+            // Zero is only a placeholder; the Invoke below is synchronous, so ReadGlobalMinutes has
             // set the real count before the loop reads it. If it leaves zero, the action fires on
             // the first pass.
             state.setTimer = 0;
-            this.Dispatcher.Invoke(new UiAction(state.StartMinuteTimer));
+            this.Dispatcher.Invoke(new UiAction(state.ReadGlobalMinutes));
             do
             {
                 // Cancellation is checked before the zero test, so a cancel that arrives in the
@@ -114,7 +114,7 @@ namespace Shutdown_Timer
                     return;
                 }
 
-                this.Dispatcher.Invoke(new UiAction(state.UpdateMinuteCounter));
+                this.Dispatcher.Invoke(new UiAction(state.ShowCounter));
                 // With one-second sleeps, a count of 300 fires the action roughly 300 seconds
                 // after the start, plus time spent in Invoke.
                 state.setTimer--;
@@ -126,10 +126,10 @@ namespace Shutdown_Timer
 
         private void ShutdownCountdownWork(object sender, DoWorkEventArgs e)
         {
-            ShutdownTickState state = new ShutdownTickState();
-            state.TimerWindow = this;
+            CountdownState state = new CountdownState();
+            state.Owner = this;
             state.setTimer = 0;
-            this.Dispatcher.Invoke(new UiAction(state.StartRunningTimer));
+            this.Dispatcher.Invoke(new UiAction(state.ReadGlobalMinutes));
             do
             {
                 if (TimerWorker.CancellationPending)
@@ -146,7 +146,7 @@ namespace Shutdown_Timer
                     return;
                 }
 
-                this.Dispatcher.Invoke(new UiAction(state.UpdateRunCounter));
+                this.Dispatcher.Invoke(new UiAction(state.ShowCounter));
                 state.setTimer--;
                 System.Threading.Thread.Sleep(1000);
             } while (true);
@@ -154,10 +154,10 @@ namespace Shutdown_Timer
 
         private void WakeupCountdownWork(object sender, DoWorkEventArgs e)
         {
-            TimerStartState state = new TimerStartState();
-            state.StartWindow = this;
+            CountdownState state = new CountdownState();
+            state.Owner = this;
             state.setTimer = 0;
-            this.Dispatcher.Invoke(new UiAction(state.StartTimerDisplay));
+            this.Dispatcher.Invoke(new UiAction(state.ReadGlobalMinutes));
             do
             {
                 if (TimerWorker.CancellationPending)
@@ -171,7 +171,7 @@ namespace Shutdown_Timer
                     return;
                 }
 
-                this.Dispatcher.Invoke(new UiAction(state.UpdateStartCounter));
+                this.Dispatcher.Invoke(new UiAction(state.ShowCounter));
                 state.setTimer--;
                 System.Threading.Thread.Sleep(1000);
             } while (true);
@@ -179,10 +179,10 @@ namespace Shutdown_Timer
 
         private void IdleCountdownWork(object sender, DoWorkEventArgs e)
         {
-            IdleTickState state = new IdleTickState();
-            state.ParseWindow = this;
+            CountdownState state = new CountdownState();
+            state.Owner = this;
             state.setTimer = 0;
-            this.Dispatcher.Invoke(new UiAction(state.ParseCountdownMinutes));
+            this.Dispatcher.Invoke(new UiAction(state.ReadGlobalMinutes));
             do
             {
                 if (TimerWorker.CancellationPending)
@@ -196,7 +196,7 @@ namespace Shutdown_Timer
                     return;
                 }
 
-                this.Dispatcher.Invoke(new UiAction(state.UpdateCountdownCounter));
+                this.Dispatcher.Invoke(new UiAction(state.ShowCounter));
                 state.setTimer--;
                 System.Threading.Thread.Sleep(1000);
             } while (true);
@@ -204,10 +204,10 @@ namespace Shutdown_Timer
 
         private void DateCountdownWork(object sender, DoWorkEventArgs e)
         {
-            DateTickState state = new DateTickState();
-            state.TickerWindow = this;
+            CountdownState state = new CountdownState();
+            state.Owner = this;
             state.setTimer = 0;
-            this.Dispatcher.Invoke(new UiAction(state.ParseTickerMinutes));
+            this.Dispatcher.Invoke(new UiAction(state.ReadGlobalMinutes));
             do
             {
                 if (TimerWorker.CancellationPending)
@@ -221,7 +221,7 @@ namespace Shutdown_Timer
                     return;
                 }
 
-                this.Dispatcher.Invoke(new UiAction(state.UpdateTickerCounter));
+                this.Dispatcher.Invoke(new UiAction(state.ShowCounter));
                 state.setTimer--;
                 System.Threading.Thread.Sleep(1000);
             } while (true);
@@ -229,10 +229,10 @@ namespace Shutdown_Timer
 
         private void PowerCountdownWork(object sender, DoWorkEventArgs e)
         {
-            MinutesLabelUpdater state = new MinutesLabelUpdater();
-            state.LabelWindow = this;
+            CountdownState state = new CountdownState();
+            state.Owner = this;
             state.setTimer = 0;
-            this.Dispatcher.Invoke(new UiAction(state.ParseLabelMinutes));
+            this.Dispatcher.Invoke(new UiAction(state.ReadGlobalMinutes));
             do
             {
                 if (TimerWorker.CancellationPending)
@@ -246,7 +246,7 @@ namespace Shutdown_Timer
                     return;
                 }
 
-                this.Dispatcher.Invoke(new UiAction(state.UpdateLabelCounter));
+                this.Dispatcher.Invoke(new UiAction(state.ShowCounter));
                 state.setTimer--;
                 System.Threading.Thread.Sleep(1000);
             } while (true);
@@ -254,10 +254,10 @@ namespace Shutdown_Timer
 
         private void CancelCountdownWork(object sender, DoWorkEventArgs e)
         {
-            CancelTickState state = new CancelTickState();
-            state.CancelWindow = this;
+            CountdownState state = new CountdownState();
+            state.Owner = this;
             state.setTimer = 0;
-            this.Dispatcher.Invoke(new UiAction(state.StartCancelCountdown));
+            this.Dispatcher.Invoke(new UiAction(state.ReadGlobalMinutes));
             do
             {
                 if (TimerWorker.CancellationPending)
@@ -271,7 +271,7 @@ namespace Shutdown_Timer
                     return;
                 }
 
-                this.Dispatcher.Invoke(new UiAction(state.UpdateCancelCounter));
+                this.Dispatcher.Invoke(new UiAction(state.ShowCounter));
                 state.setTimer--;
                 System.Threading.Thread.Sleep(1000);
             } while (true);
@@ -279,10 +279,10 @@ namespace Shutdown_Timer
 
         private void LicenseCountdownWork(object sender, DoWorkEventArgs e)
         {
-            LicenseTickState state = new LicenseTickState();
-            state.LicenseWindow = this;
+            CountdownState state = new CountdownState();
+            state.Owner = this;
             state.setTimer = 0;
-            this.Dispatcher.Invoke(new UiAction(state.StartLicenseCountdown));
+            this.Dispatcher.Invoke(new UiAction(state.ReadGlobalMinutes));
             do
             {
                 if (TimerWorker.CancellationPending)
@@ -296,7 +296,7 @@ namespace Shutdown_Timer
                     return;
                 }
 
-                this.Dispatcher.Invoke(new UiAction(state.UpdateLicenseCounter));
+                this.Dispatcher.Invoke(new UiAction(state.ShowCounter));
                 state.setTimer--;
                 System.Threading.Thread.Sleep(1000);
             } while (true);

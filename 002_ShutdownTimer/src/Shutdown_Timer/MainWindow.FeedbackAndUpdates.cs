@@ -224,20 +224,20 @@ namespace Shutdown_Timer
         {
             CpuUsageState state = new CpuUsageState();
             state.data = data;
-            state.en = this;
+            state.Owner = this;
             // float.Parse follows the current culture and throws FormatException on text that is
             // not a number.
             cpuLoadPercent = float.Parse(state.data);
-            Dispatcher.Invoke(new UiAction(state.eo), new object[0]);
+            Dispatcher.Invoke(new UiAction(state.ShowUsage), new object[0]);
         }
 
         public void ChangeMemUsage(string data)
         {
             MemUsageState state = new MemUsageState();
             state.data = data;
-            state.ep = this;
+            state.Owner = this;
             availableRam = float.Parse(state.data);
-            Dispatcher.Invoke(new UiAction(state.eq), new object[0]);
+            Dispatcher.Invoke(new UiAction(state.ShowAvailableMemory), new object[0]);
         }
 
         public void ChangeCput(string data, string tempType)
@@ -245,28 +245,28 @@ namespace Shutdown_Timer
             CpuTempState state = new CpuTempState();
             state.data = data;
             state.tempType = tempType;
-            state.er = this;
+            state.Owner = this;
             cpuTemperature = float.Parse(state.data);
-            Dispatcher.Invoke(new UiAction(state.es), new object[0]);
+            Dispatcher.Invoke(new UiAction(state.ShowTemperature), new object[0]);
         }
 
         public void ChangeIdleTime(string data)
         {
             IdleTimeState state = new IdleTimeState();
             state.data = data;
-            state.et = this;
+            state.Owner = this;
             // Invoke is synchronous, so the UI update finishes before idleTime is parsed and
             // stored.
-            Dispatcher.Invoke(new UiAction(state.eu), new object[0]);
+            Dispatcher.Invoke(new UiAction(state.ShowIdleTime), new object[0]);
             idleTime = int.Parse(state.data);
         }
 
         private void InitializeShutdownAction()
         {
             ShutdownState state = new ShutdownState();
-            state.ev = this;
+            state.Owner = this;
             state.sht = new Shutdown();
-            Dispatcher.Invoke(new UiAction(state.ew), new object[0]);
+            Dispatcher.Invoke(new UiAction(state.Run), new object[0]);
         }
     }
 }

@@ -38,7 +38,7 @@ namespace Shutdown_Timer
             // One context carries the shared dictionary and the values each UI action fills in, so
             // the dispatcher callbacks can hand data back to this thread.
             UpdateContext context = new UpdateContext();
-            context.eb = this;
+            context.Owner = this;
             // Nothing is written unless a refresh is in progress.
             if (!IsRefreshing)
             {
@@ -48,7 +48,7 @@ namespace Shutdown_Timer
 
             context.data.Add("module", "System");
             context.data.Add("key", "Action");
-            RunOnUi(new UiAction(context.ec));
+            RunOnUi(new UiAction(context.ReadAction));
             // The Action row is written without the empty-value check SaveGlobalSetting applies.
             Database.Update("Global", context.data, "key = \"Action\"");
             ClearDictionary(context.data);
@@ -56,7 +56,7 @@ namespace Shutdown_Timer
             // Each field is reset to null before its UI read, so a section whose action sets
             // nothing stays null and is skipped rather than saving a stale value.
             context.webpageData = null;
-            RunOnUi(new UiAction(context.ed));
+            RunOnUi(new UiAction(context.ReadWebPage));
             if (IsStringNotEqual(context.webpageData, "http://"))
             {
                 SaveGlobalSetting(context.data, "System", "Webpage", context.webpageData);
@@ -64,14 +64,14 @@ namespace Shutdown_Timer
 
             context.fileLoc = null;
             context.fileArg = null;
-            RunOnUi(new UiAction(context.ee));
+            RunOnUi(new UiAction(context.ReadOpenFile));
             SaveGlobalSetting(context.data, "System", "OpenFileLoc", context.fileLoc);
             SaveGlobalSetting(context.data, "System", "OpenFileArgs", context.fileArg);
 
             context.dateData = null;
             context.timeData = null;
             context.ignoreData = null;
-            RunOnUi(new UiAction(context.ef));
+            RunOnUi(new UiAction(context.ReadDate));
             SaveGlobalSetting(context.data, "Date", "Date", context.dateData);
             SaveGlobalSetting(context.data, "Date", "Ignore", context.ignoreData);
             SaveGlobalSetting(context.data, "Date", "Time", context.timeData);
@@ -79,7 +79,7 @@ namespace Shutdown_Timer
             context.CPUUC = null;
             context.CPUUL = null;
             context.CPUUD = null;
-            RunOnUi(new UiAction(context.eg));
+            RunOnUi(new UiAction(context.ReadCpuUsage));
             SaveGlobalSetting(context.data, "CPU Usage", "Condition", context.CPUUC);
             SaveGlobalSetting(context.data, "CPU Usage", "Load", context.CPUUL);
             SaveGlobalSetting(context.data, "CPU Usage", "Duration", context.CPUUD);
@@ -87,7 +87,7 @@ namespace Shutdown_Timer
             context.memc = null;
             context.mema = null;
             context.memd = null;
-            RunOnUi(new UiAction(context.eh));
+            RunOnUi(new UiAction(context.ReadMemory));
             SaveGlobalSetting(context.data, "Memory", "Condition", context.memc);
             SaveGlobalSetting(context.data, "Memory", "Available", context.mema);
             SaveGlobalSetting(context.data, "Memory", "Duration", context.memd);
@@ -95,7 +95,7 @@ namespace Shutdown_Timer
             context.cputC = null;
             context.cputT = null;
             context.cputD = null;
-            RunOnUi(new UiAction(context.ei));
+            RunOnUi(new UiAction(context.ReadCpuTemp));
             SaveGlobalSetting(context.data, "CPU Temp", "Condition", context.cputC);
             SaveGlobalSetting(context.data, "CPU Temp", "Temp", context.cputT);
             SaveGlobalSetting(context.data, "CPU Temp", "Duration", context.cputD);
@@ -104,7 +104,7 @@ namespace Shutdown_Timer
             context.netChoice = null;
             context.netS = null;
             context.netD = null;
-            RunOnUi(new UiAction(context.ej));
+            RunOnUi(new UiAction(context.ReadNetwork));
             SaveGlobalSetting(context.data, "Network", "Condition", context.netC);
             SaveGlobalSetting(context.data, "Network", "Stream", context.netChoice);
             SaveGlobalSetting(context.data, "Network", "Speed", context.netS);
@@ -113,13 +113,13 @@ namespace Shutdown_Timer
             context.procP = null;
             context.procC = null;
             context.procD = null;
-            RunOnUi(new UiAction(context.ek));
+            RunOnUi(new UiAction(context.ReadProcess));
             SaveGlobalSetting(context.data, "Process", "Process", context.procP);
             SaveGlobalSetting(context.data, "Process", "Condition", context.procC);
             SaveGlobalSetting(context.data, "Process", "Duration", context.procD);
 
             context.gMin = null;
-            RunOnUi(new UiAction(context.el));
+            RunOnUi(new UiAction(context.ReadGlobalMinutes));
             SaveGlobalSetting(context.data, "System", "GlobalMinutes", context.gMin);
         }
 
@@ -153,7 +153,7 @@ namespace Shutdown_Timer
             ProcessFilter filter = new ProcessFilter();
             // The name must be a string; any other type fails the cast.
             filter.name = (string)processName;
-            return ((IEnumerable<System.Diagnostics.Process>)GetRunningProcesses()).Any(filter.em);
+            return ((IEnumerable<System.Diagnostics.Process>)GetRunningProcesses()).Any(filter.Matches);
         }
     }
 }

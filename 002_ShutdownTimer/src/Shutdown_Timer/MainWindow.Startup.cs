@@ -26,8 +26,8 @@ namespace Shutdown_Timer
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitializeStartup(object sender, DoWorkEventArgs e)
         {
-            UpdateState state = new UpdateState();
-            state.aq = this;
+            StartupState state = new StartupState();
+            state.Owner = this;
 
             // Timer worker
             FirstRunWorker = new BackgroundWorker { WorkerSupportsCancellation = true, WorkerReportsProgress = true };
@@ -107,11 +107,11 @@ namespace Shutdown_Timer
             catch (System.Exception ex)
             {
                 RunErrorContext errorContext = new RunErrorContext();
-                errorContext.av = state;
+                errorContext.State = state;
                 errorContext.ex = ex;
                 // On a read failure the error is shown on the UI thread. firstRunValue stays null,
                 // so the first-run page is not opened.
-                Dispatcher.Invoke(new UiAction(errorContext.aw));
+                Dispatcher.Invoke(new UiAction(errorContext.ShowError));
             }
 
             try
@@ -175,14 +175,14 @@ namespace Shutdown_Timer
                 IsInitialized = true;
             }
 
-            Dispatcher.Invoke(new UiAction(state.ar));
+            Dispatcher.Invoke(new UiAction(state.ApplyLockPassword));
 
             ////////////////////////////////////////////////////////////////////////////////
             // UPDATES
 
             // appVersionInfo, which CheckForUpdates reads, is set before the worker can start.
             state.updaterVersion = null;
-            Dispatcher.Invoke(new UiAction(state.at));
+            Dispatcher.Invoke(new UiAction(state.ShowVersions));
 
             UpdateWorker = new BackgroundWorker();
             UpdateWorker.DoWork += CheckForUpdates;
@@ -212,12 +212,12 @@ namespace Shutdown_Timer
             }
 
             // The counter is a one-element array inside the shared state so the UI-thread action
-            // can advance it. The loop ends only once state.i[0] reaches the adapter count, so
-            // each invocation has to move it forward.
-            state.i = new int[1];
-            UiAction adapterAction = new UiAction(state.au);
+            // can advance it. The loop ends only once state.adapterIndex[0] reaches the adapter
+            // count, so each invocation has to move it forward.
+            state.adapterIndex = new int[1];
+            UiAction adapterAction = new UiAction(state.AddNextAdapter);
 
-            while (state.i[0] < NetworkAdapters.Length)
+            while (state.adapterIndex[0] < NetworkAdapters.Length)
             {
                 Dispatcher.Invoke(adapterAction);
             }

@@ -249,7 +249,7 @@ namespace Shutdown_Timer
         {
             public string name;
 
-            public bool em(System.Diagnostics.Process process)
+            public bool Matches(System.Diagnostics.Process process)
             {
                 return string.Equals(process.ProcessName, name, StringComparison.OrdinalIgnoreCase)
                     || string.Equals(process.ProcessName, Path.GetFileNameWithoutExtension(name), StringComparison.OrdinalIgnoreCase);
@@ -262,35 +262,35 @@ namespace Shutdown_Timer
         /// </summary>
         private sealed class ShutdownState
         {
-            public MainWindow ev;
+            public MainWindow Owner;
             public Shutdown sht;
 
-            public void ew()
+            public void Run()
             {
-                string action = ev.comboAction.Text;
+                string action = Owner.comboAction.Text;
                 if (action == "Open Web Page")
                 {
-                    System.Diagnostics.Process.Start(ev.textWebPageData.Text);
+                    System.Diagnostics.Process.Start(Owner.textWebPageData.Text);
                 }
                 else if (action == "Open File/Program")
                 {
-                    System.Diagnostics.Process.Start(ev.textOpenFilePath.Text, ev.textOpenFileArgs.Text);
+                    System.Diagnostics.Process.Start(Owner.textOpenFilePath.Text, Owner.textOpenFileArgs.Text);
                 }
                 else if (action == "Shutdown")
                 {
-                    sht.ShutDown(ev.isStartupComplete);
+                    sht.ShutDown(Owner.isStartupComplete);
                 }
                 else if (action == "Restart")
                 {
-                    sht.Restart(ev.isStartupComplete);
+                    sht.Restart(Owner.isStartupComplete);
                 }
                 else if (action == "Log Off")
                 {
-                    sht.LogOff(ev.isStartupComplete);
+                    sht.LogOff(Owner.isStartupComplete);
                 }
                 else if (action == "Sleep")
                 {
-                    sht.DLGviH80Ke(ev.isStartupComplete);
+                    sht.Sleep(Owner.isStartupComplete);
                 }
             }
         }
@@ -298,10 +298,10 @@ namespace Shutdown_Timer
         /// <summary>
         /// Start-up state shared with the UI-thread steps of InitializeStartup.
         /// </summary>
-        private sealed class UpdateState
+        private sealed class StartupState
         {
-            public MainWindow aq;
-            public int[] i;
+            public MainWindow Owner;
+            public int[] adapterIndex;
             public string lockPasswordVal;
             public string updaterVersion;
 
@@ -309,9 +309,9 @@ namespace Shutdown_Timer
             /// With the password lock on, asks for the password; a wrong one ends the program.
             /// With no lock, or after the right password, shows the window.
             /// </summary>
-            public void ar()
+            public void ApplyLockPassword()
             {
-                if (aq.IsInitialized)
+                if (Owner.IsInitialized)
                 {
                     string password = Microsoft.VisualBasic.Interaction.InputBox("Please enter the password.", "Shutdown Timer", "");
                     if (Settings.EncryptText(password) != lockPasswordVal)
@@ -321,37 +321,37 @@ namespace Shutdown_Timer
                         return;
                     }
                 }
-                aq.Show();
+                Owner.Show();
             }
 
-            public void at()
+            public void ShowVersions()
             {
-                aq.appVersionInfo = FileVersionInfo.GetVersionInfo(System.Windows.Forms.Application.ExecutablePath);
+                Owner.appVersionInfo = FileVersionInfo.GetVersionInfo(System.Windows.Forms.Application.ExecutablePath);
                 string updaterPath = AppDomain.CurrentDomain.BaseDirectory + "Updater.exe";
                 if (File.Exists(updaterPath))
                 {
                     updaterVersion = FileVersionInfo.GetVersionInfo(updaterPath).FileVersion;
                 }
-                aq.updaterVersionText = updaterVersion;
-                aq.labelAppVersion.Content = aq.appVersionInfo.FileVersion;
-                aq.labelUpdaterVersion.Content = updaterVersion;
+                Owner.updaterVersionText = updaterVersion;
+                Owner.labelAppVersion.Content = Owner.appVersionInfo.FileVersion;
+                Owner.labelUpdaterVersion.Content = updaterVersion;
             }
 
-            public void au()
+            public void AddNextAdapter()
             {
-                aq.comboAdapters.Items.Add(aq.NetworkAdapters[i[0]]);
-                i[0]++;
+                Owner.comboAdapters.Items.Add(Owner.NetworkAdapters[adapterIndex[0]]);
+                adapterIndex[0]++;
             }
         }
 
         private sealed class RunErrorContext
         {
-            public UpdateState av;
+            public StartupState State;
             public Exception ex;
 
-            public void aw()
+            public void ShowError()
             {
-                MessageBox.Show(av.aq, ex.Message, GetResourceString(GetLangResourceManager(), "detailError"), MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(State.Owner, ex.Message, GetResourceString(GetLangResourceManager(), "detailError"), MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -360,97 +360,97 @@ namespace Shutdown_Timer
         /// </summary>
         private sealed class UpdateContext
         {
-            public MainWindow eb;
+            public MainWindow Owner;
             public Dictionary<string, string> data;
             public string webpageData, fileLoc, fileArg, dateData, timeData, ignoreData;
             public string CPUUC, CPUUL, CPUUD, memc, mema, memd, cputC, cputT, cputD;
             public string netC, netChoice, netS, netD, procP, procC, procD, gMin;
 
-            public void ec()
+            public void ReadAction()
             {
-                data.Add("value", eb.comboAction.Text);
+                data.Add("value", Owner.comboAction.Text);
             }
 
-            public void ed()
+            public void ReadWebPage()
             {
-                webpageData = eb.textWebPageData.Text;
+                webpageData = Owner.textWebPageData.Text;
             }
 
-            public void ee()
+            public void ReadOpenFile()
             {
-                fileLoc = eb.textOpenFilePath.Text;
-                fileArg = eb.textOpenFileArgs.Text;
+                fileLoc = Owner.textOpenFilePath.Text;
+                fileArg = Owner.textOpenFileArgs.Text;
             }
 
-            public void ef()
+            public void ReadDate()
             {
-                dateData = eb.textDate.Text;
-                timeData = eb.textTimeTime.Text;
-                ignoreData = eb.checkIgnoreDate.IsChecked == true ? "1" : "0";
+                dateData = Owner.textDate.Text;
+                timeData = Owner.textTimeTime.Text;
+                ignoreData = Owner.checkIgnoreDate.IsChecked == true ? "1" : "0";
             }
 
-            public void eg()
+            public void ReadCpuUsage()
             {
-                CPUUC = eb.comboCPUUCondition.Text;
-                CPUUL = eb.textCPUUValue.Text;
-                CPUUD = eb.textCPUUMinutes.Text;
+                CPUUC = Owner.comboCPUUCondition.Text;
+                CPUUL = Owner.textCPUUValue.Text;
+                CPUUD = Owner.textCPUUMinutes.Text;
             }
 
-            public void eh()
+            public void ReadMemory()
             {
-                memc = eb.comboMemCondition.Text;
-                mema = eb.textMemValue.Text;
-                memd = eb.textMemMinutes.Text;
+                memc = Owner.comboMemCondition.Text;
+                mema = Owner.textMemValue.Text;
+                memd = Owner.textMemMinutes.Text;
             }
 
-            public void ei()
+            public void ReadCpuTemp()
             {
-                cputC = eb.comboCPUTCondition.Text;
+                cputC = Owner.comboCPUTCondition.Text;
                 // Index 0 is "TJMax"; otherwise the typed temperature is kept.
-                cputT = eb.textCPUTValue.SelectedIndex == 0 ? "TJMax" : eb.txtCPUTempValue.Text;
-                cputD = eb.txtCPUTMinutes.Text;
+                cputT = Owner.textCPUTValue.SelectedIndex == 0 ? "TJMax" : Owner.txtCPUTempValue.Text;
+                cputD = Owner.txtCPUTMinutes.Text;
             }
 
-            public void ej()
+            public void ReadNetwork()
             {
-                netC = eb.comboNetworkCondition.Text;
-                netChoice = eb.comboNetworkChoice.Text;
-                netS = eb.textNetworkValue.Text;
-                netD = eb.textNetworkMinutes.Text;
+                netC = Owner.comboNetworkCondition.Text;
+                netChoice = Owner.comboNetworkChoice.Text;
+                netS = Owner.textNetworkValue.Text;
+                netD = Owner.textNetworkMinutes.Text;
             }
 
-            public void ek()
+            public void ReadProcess()
             {
-                procP = eb.comboProcess.Text;
-                procC = eb.comboProcessCondition.Text;
-                procD = eb.textProcessMinutes.Text;
+                procP = Owner.comboProcess.Text;
+                procC = Owner.comboProcessCondition.Text;
+                procD = Owner.textProcessMinutes.Text;
             }
 
-            public void el()
+            public void ReadGlobalMinutes()
             {
-                gMin = eb.textGlobalMinutes.Text;
+                gMin = Owner.textGlobalMinutes.Text;
             }
         }
 
         private sealed class CpuUsageState
         {
             public string data;
-            public MainWindow en;
+            public MainWindow Owner;
 
-            public void eo()
+            public void ShowUsage()
             {
-                en.labelCPUU.Content = data + "%";
+                Owner.labelCPUU.Content = data + "%";
             }
         }
 
         private sealed class MemUsageState
         {
             public string data;
-            public MainWindow ep;
+            public MainWindow Owner;
 
-            public void eq()
+            public void ShowAvailableMemory()
             {
-                ep.labelMem.Content = data + " MB";
+                Owner.labelMem.Content = data + " MB";
             }
         }
 
@@ -458,115 +458,45 @@ namespace Shutdown_Timer
         {
             public string data;
             public string tempType;
-            public MainWindow er;
+            public MainWindow Owner;
 
-            public void es()
+            public void ShowTemperature()
             {
-                er.labelCPUT.Content = data;
-                er.labelTempType.Text = tempType;
+                Owner.labelCPUT.Content = data;
+                Owner.labelTempType.Text = tempType;
             }
         }
 
         private sealed class IdleTimeState
         {
             public string data;
-            public MainWindow et;
+            public MainWindow Owner;
 
-            public void eu()
+            public void ShowIdleTime()
             {
-                et.lblIdleCounter.Content = data + " Seconds";
-                et.labelIdleCntr.Content = data + " Seconds";
+                Owner.lblIdleCounter.Content = data + " Seconds";
+                Owner.labelIdleCntr.Content = data + " Seconds";
             }
         }
 
         /// <summary>
         /// The final countdown: the global minutes in seconds, shown as m:s.
         /// </summary>
-        private abstract class CountdownState
+        private sealed class CountdownState
         {
             public int setTimer;
-            protected MainWindow Owner;
+            public MainWindow Owner;
 
-            protected void ReadGlobalMinutes()
+            public void ReadGlobalMinutes()
             {
                 Owner.lblTimerStatus.Content = "Timer Running";
                 setTimer = Convert.ToInt32(Owner.textGlobalMinutes.Text) * 60;
             }
 
-            protected void ShowCounter()
+            public void ShowCounter()
             {
                 Owner.lblTimerCounter.Content = setTimer / 60 + ":" + setTimer % 60;
             }
-        }
-
-        private sealed class ShutdownCountdownState : CountdownState
-        {
-            public MainWindow dr { set { Owner = value; } }
-            public void ds() { ReadGlobalMinutes(); }
-            public void dt() { ShowCounter(); }
-        }
-
-        private sealed class UpdateCheckState : CountdownState
-        {
-            public MainWindow du { set { Owner = value; } }
-            public void dv() { ReadGlobalMinutes(); }
-            public void dw() { ShowCounter(); }
-        }
-
-        private sealed class MinuteTimerState : CountdownState
-        {
-            public MainWindow MinuteWindow { set { Owner = value; } }
-            public void StartMinuteTimer() { ReadGlobalMinutes(); }
-            public void UpdateMinuteCounter() { ShowCounter(); }
-        }
-
-        private sealed class ShutdownTickState : CountdownState
-        {
-            public MainWindow TimerWindow { set { Owner = value; } }
-            public void StartRunningTimer() { ReadGlobalMinutes(); }
-            public void UpdateRunCounter() { ShowCounter(); }
-        }
-
-        private sealed class TimerStartState : CountdownState
-        {
-            public MainWindow StartWindow { set { Owner = value; } }
-            public void StartTimerDisplay() { ReadGlobalMinutes(); }
-            public void UpdateStartCounter() { ShowCounter(); }
-        }
-
-        private sealed class IdleTickState : CountdownState
-        {
-            public MainWindow ParseWindow { set { Owner = value; } }
-            public void ParseCountdownMinutes() { ReadGlobalMinutes(); }
-            public void UpdateCountdownCounter() { ShowCounter(); }
-        }
-
-        private sealed class DateTickState : CountdownState
-        {
-            public MainWindow TickerWindow { set { Owner = value; } }
-            public void ParseTickerMinutes() { ReadGlobalMinutes(); }
-            public void UpdateTickerCounter() { ShowCounter(); }
-        }
-
-        private sealed class MinutesLabelUpdater : CountdownState
-        {
-            public MainWindow LabelWindow { set { Owner = value; } }
-            public void ParseLabelMinutes() { ReadGlobalMinutes(); }
-            public void UpdateLabelCounter() { ShowCounter(); }
-        }
-
-        private sealed class CancelTickState : CountdownState
-        {
-            public MainWindow CancelWindow { set { Owner = value; } }
-            public void StartCancelCountdown() { ReadGlobalMinutes(); }
-            public void UpdateCancelCounter() { ShowCounter(); }
-        }
-
-        private sealed class LicenseTickState : CountdownState
-        {
-            public MainWindow LicenseWindow { set { Owner = value; } }
-            public void StartLicenseCountdown() { ReadGlobalMinutes(); }
-            public void UpdateLicenseCounter() { ShowCounter(); }
         }
     }
 }

@@ -23,12 +23,12 @@ namespace Shutdown_Timer
 		{
 			// The counter starts at 0 and only the callback may set it, so it must run before the
 			// loop. If the callback leaves it at 0 or less, the action starts on the first pass.
-			var param = new ShutdownCountdownState();
-			param.dr = this;
+			var param = new CountdownState();
+			param.Owner = this;
 			param.setTimer = 0;
 			// Invoke blocks until the UI thread has run the callback, so setTimer is set before
 			// the first check.
-			Dispatcher.Invoke(new UiAction(param.ds), new object[] { });
+			Dispatcher.Invoke(new UiAction(param.ReadGlobalMinutes), new object[] { });
 
 			while (true)
 			{
@@ -46,7 +46,7 @@ namespace Shutdown_Timer
 				}
 				// Each tick updates the UI and then sleeps about one second. A start value of 5
 				// gives five updates, then the action runs about five seconds later.
-				Dispatcher.Invoke(new UiAction(param.dt), new object[] { });
+				Dispatcher.Invoke(new UiAction(param.ShowCounter), new object[] { });
 				param.setTimer--;
 				Thread.Sleep(1000);
 			}
@@ -55,10 +55,10 @@ namespace Shutdown_Timer
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void RunTimerCountdown(object a, DoWorkEventArgs b)
 		{
-			var param = new UpdateCheckState();
-			param.du = this;
+			var param = new CountdownState();
+			param.Owner = this;
 			param.setTimer = 0;
-			Dispatcher.Invoke(new UiAction(param.dv), new object[] { });
+			Dispatcher.Invoke(new UiAction(param.ReadGlobalMinutes), new object[] { });
 
 			while (true)
 			{
@@ -71,7 +71,7 @@ namespace Shutdown_Timer
 				// tick, and zero or less starts the action.
 				if (param.setTimer > 0)
 				{
-					Dispatcher.Invoke(new UiAction(param.dw), new object[] { });
+					Dispatcher.Invoke(new UiAction(param.ShowCounter), new object[] { });
 					param.setTimer--;
 					Thread.Sleep(1000);
 				}

@@ -64,7 +64,7 @@ namespace Shutdown_Timer
 
             public void RunWaitForMemoryBelow(object sender, DoWorkEventArgs e)
             {
-                ContentOps scope = new ContentOps();
+                CountdownScope scope = new CountdownScope();
                 scope.State = this;
                 scope.RemainingSeconds = 0;
                 // Marshalled to the UI thread for the same reason as the "above" wait; zero or
@@ -198,22 +198,6 @@ namespace Shutdown_Timer
                 public void ShowCountdown()
                 {
                     // The seconds part is not zero-padded, so 125 seconds shows as 2:5.
-                    State.Owner.lblTimerCounter.Content = RemainingSeconds / 60 + ":" + RemainingSeconds % 60;
-                }
-            }
-
-            private sealed partial class ContentOps
-            {
-                public TimerState State;
-                public int RemainingSeconds;
-
-                public void ReadDurationFromInput()
-                {
-                    RemainingSeconds = Convert.ToInt32(State.Owner.textGlobalMinutes.Text) * 60;
-                }
-
-                public void ShowCountdown()
-                {
                     State.Owner.lblTimerCounter.Content = RemainingSeconds / 60 + ":" + RemainingSeconds % 60;
                 }
             }

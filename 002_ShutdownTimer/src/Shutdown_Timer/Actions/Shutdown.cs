@@ -27,7 +27,7 @@ namespace Shutdown_Timer.Actions
         /// <summary>
         /// Sleep. Wake events stay on, so a waitable timer armed before can wake the system.
         /// </summary>
-        public void DLGviH80Ke(bool force)
+        public void Sleep(bool force)
         {
             Application.SetSuspendState(PowerState.Suspend, force, false);
         }
