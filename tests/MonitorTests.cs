@@ -36,8 +36,8 @@ namespace ShutdownTimer.Tests
             Receiver receiver = new Receiver();
             CPUUsage monitor = new CPUUsage(receiver);
 
-            monitor.DoSomeWork();
-            monitor.DoSomeWork();
+            monitor.Start();
+            monitor.Start();
 
             Assert.True(receiver.CpuReported.Wait(TimeSpan.FromSeconds(10)));
             float usage = float.Parse(receiver.CpuUsage);
@@ -66,14 +66,14 @@ namespace ShutdownTimer.Tests
 
             monitor.AddMonitor(loopback);
             // Each refresh, once a second, keeps the bytes counted since the one before.
-            bool counted = SendUntil(() => loopback.GetDelta() > 0, TimeSpan.FromSeconds(6));
+            bool counted = SendUntil(() => loopback.GetReceivedDelta() > 0, TimeSpan.FromSeconds(6));
             Assert.True(counted || loopback.Name != "lo", "no received bytes counted on lo");
 
             monitor.ClearMonitors();
             Thread.Sleep(1200);
-            long delta = loopback.GetDelta();
+            long delta = loopback.GetReceivedDelta();
             SendUntil(() => false, TimeSpan.FromSeconds(2.5));
-            Assert.Equal(delta, loopback.GetDelta());
+            Assert.Equal(delta, loopback.GetReceivedDelta());
         }
 
         private static bool SendUntil(Func<bool> done, TimeSpan timeout)

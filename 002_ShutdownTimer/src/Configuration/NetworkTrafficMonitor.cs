@@ -47,10 +47,8 @@ namespace Configuration
                 }
 
                 CounterTracker obj = new CounterTracker(item);
-                obj.valueCounter = new PerformanceCounter("Network Interface", "Bytes Received/sec", item);
-                // baseCounter holds the send rate, not a base for a ratio; valueCounter holds the
-                // receive rate.
-                obj.baseCounter = new PerformanceCounter("Network Interface", "Bytes Sent/sec", item);
+                obj.receivedCounter = new PerformanceCounter("Network Interface", "Bytes Received/sec", item);
+                obj.sentCounter = new PerformanceCounter("Network Interface", "Bytes Sent/sec", item);
 
                 counters.Add(obj);
             }

@@ -30,7 +30,7 @@ namespace Shutdown_Timer
 
             // Both the value and the minutes must pass before anything is added, so a failed task
             // never reaches the list.
-            if (!ForwardSupplementaryCheck(textNetworkValue.Text) || !ForwardSupplementaryCheck(textNetworkMinutes.Text))
+            if (!IsValidNumber(textNetworkValue.Text) || !IsValidNumber(textNetworkMinutes.Text))
             {
                 MessageBox.Show("Please enter a proper whole number", "", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
@@ -39,19 +39,19 @@ namespace Shutdown_Timer
             try
             {
                 // Convert.ToInt32 can still throw, for example on a number too large for an int.
-                // The catch shows the message, and the panel state and isTaskAdded stay unchanged.
+                // The catch shows the message, and the panel state and isTaskBoxOpen stay unchanged.
                 tasks.Add(new Task()
                 {
-                    ModuleName = "Network Usage",
-                    FirstVal = comboNetworkChoice.Text,
-                    SecondVal = comboNetworkCondition.Text,
-                    ThirdVal = textNetworkValue.Text,
+                    Module = "Network Usage",
+                    FirstValue = comboNetworkChoice.Text,
+                    SecondValue = comboNetworkCondition.Text,
+                    ThirdValue = textNetworkValue.Text,
                     Minutes = Convert.ToInt32(textNetworkMinutes.Text)
                 });
                 // The panel opens and the flag is set only after Add succeeds, so neither changes
                 // when an exception is thrown.
                 VisualStateManager.GoToElementState(LayoutRoot, "TaskBoxOpen", true);
-                isTaskAdded = true;
+                isTaskBoxOpen = true;
             }
             catch (Exception ex)
             {
@@ -59,7 +59,7 @@ namespace Shutdown_Timer
             }
         }
 
-        private void OnWindowEvent(object sender, EventArgs e)
+        private void OnWindowActivated(object sender, EventArgs e)
         {
         }
 
@@ -82,7 +82,7 @@ namespace Shutdown_Timer
 
             // Process tasks check only the minutes, because the process name comes from the combo
             // box and ThirdVal stays null.
-            if (!ForwardSupplementaryCheck(textProcessMinutes.Text))
+            if (!IsValidNumber(textProcessMinutes.Text))
             {
                 MessageBox.Show("Please enter a proper whole number", "", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
@@ -92,14 +92,14 @@ namespace Shutdown_Timer
             {
                 tasks.Add(new Task()
                 {
-                    ModuleName = "Process",
-                    FirstVal = comboProcess.Text == "Other.." ? currentFileName : comboProcess.Text,
-                    SecondVal = comboProcessCondition.Text,
-                    ThirdVal = null,
+                    Module = "Process",
+                    FirstValue = comboProcess.Text == "Other.." ? currentFileName : comboProcess.Text,
+                    SecondValue = comboProcessCondition.Text,
+                    ThirdValue = null,
                     Minutes = Convert.ToInt32(textProcessMinutes.Text)
                 });
                 VisualStateManager.GoToElementState(LayoutRoot, "TaskBoxOpen", true);
-                isTaskAdded = true;
+                isTaskBoxOpen = true;
             }
             catch (Exception ex)
             {
@@ -107,7 +107,7 @@ namespace Shutdown_Timer
             }
         }
 
-        private void AddCpuTaskClick(object sender, RoutedEventArgs e)
+        private void AddCpuTempTaskClick(object sender, RoutedEventArgs e)
         {
             if (!CheckTextHandlerState(Watcher))
             {
@@ -127,12 +127,12 @@ namespace Shutdown_Timer
             {
                 // The reading is taken once, when the task is added, and stored as text in the
                 // task.
-                uint rawTemp = cpuTempMonitor.GetCPUTemp();
+                uint rawTemp = cpuTempMonitor.GetTjMax();
                 temprature = rawTemp.ToString();
             }
 
             //Check for proper input.
-            if (!ForwardSupplementaryCheck(txtCPUTMinutes.Text) || !ForwardSupplementaryCheck(temprature))
+            if (!IsValidNumber(txtCPUTMinutes.Text) || !IsValidNumber(temprature))
             {
                 MessageBox.Show("Please enter a proper whole number", "", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
@@ -143,14 +143,14 @@ namespace Shutdown_Timer
             {
                 tasks.Add(new Task()
                 {
-                    ModuleName = "CPU Temperature",
-                    FirstVal = comboCPUTCondition.Text,
-                    SecondVal = temprature,
-                    ThirdVal = null,
+                    Module = "CPU Temperature",
+                    FirstValue = comboCPUTCondition.Text,
+                    SecondValue = temprature,
+                    ThirdValue = null,
                     Minutes = Convert.ToInt32(txtCPUTMinutes.Text)
                 });
                 VisualStateManager.GoToElementState(LayoutRoot, "TaskBoxOpen", true);
-                isTaskAdded = true;
+                isTaskBoxOpen = true;
             }
             catch (Exception ex)
             {
@@ -168,7 +168,7 @@ namespace Shutdown_Timer
             }
 
             //Check for proper input.
-            if (!ForwardSupplementaryCheck(textMemValue.Text) || !ForwardSupplementaryCheck(textMemMinutes.Text))
+            if (!IsValidNumber(textMemValue.Text) || !IsValidNumber(textMemMinutes.Text))
             {
                 MessageBox.Show("Please enter a proper whole number", "", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
@@ -179,14 +179,14 @@ namespace Shutdown_Timer
             {
                 tasks.Add(new Task()
                 {
-                    ModuleName = "Memory Usage",
-                    FirstVal = comboMemCondition.Text,
-                    SecondVal = textMemValue.Text,
-                    ThirdVal = null,
+                    Module = "Memory Usage",
+                    FirstValue = comboMemCondition.Text,
+                    SecondValue = textMemValue.Text,
+                    ThirdValue = null,
                     Minutes = Convert.ToInt32(textMemMinutes.Text)
                 });
                 VisualStateManager.GoToElementState(LayoutRoot, "TaskBoxOpen", true);
-                isTaskAdded = true;
+                isTaskBoxOpen = true;
             }
             catch (Exception ex)
             {
@@ -257,7 +257,7 @@ namespace Shutdown_Timer
                     query = "SELECT * FROM Profiles WHERE Profile = \"1\"";
                     break;
             }
-            DataTable test = (DataTable)InvokeWrappedLookup(Database, query);
+            DataTable test = (DataTable)ExecuteQuery(Database, query);
 
             // Reading test.Rows is inside the try, so a null result from the lookup is caught here
             // and its stack trace is shown.
@@ -270,7 +270,7 @@ namespace Shutdown_Timer
                     {
                         // The "as string" casts turn DBNull or non-string cells into null instead
                         // of throwing.
-                        string module = row["Module"] as string, FirstVal = row["FirstVal"] as string, condition = row["SecondVal"] as string, extraValues = row["ThirdVal"] as string;
+                        string module = row["Module"] as string, firstValue = row["FirstVal"] as string, condition = row["SecondVal"] as string, extraValues = row["ThirdVal"] as string;
                         // Only a value boxed as int is used; anything else, including DBNull,
                         // gives zero minutes.
                         var minutes = row["Minutes"] is int ? (int)row["Minutes"] : 0;
@@ -278,11 +278,11 @@ namespace Shutdown_Timer
                         //Add to the Task Manager.
                         tasks.Add(new Task()
                         {
-                            FirstVal = FirstVal,
+                            FirstValue = firstValue,
                             Minutes = minutes,
-                            ModuleName = module,
-                            SecondVal = condition,
-                            ThirdVal = extraValues
+                            Module = module,
+                            SecondValue = condition,
+                            ThirdValue = extraValues
                         });
                     }
 

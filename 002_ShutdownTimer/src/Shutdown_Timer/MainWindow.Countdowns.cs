@@ -15,7 +15,7 @@ namespace Shutdown_Timer
         /// and the license file live; ConfigDbPath and LicensePath are only set here, so anything
         /// reading them must run after this method.
         /// </summary>
-        private void DateTimeDatePicker()
+        private void SetDatesAndConfigPaths()
         {
             ChangeControlTheme("Windows Native");
             // DisplayDateStart set to now keeps past days out of the calendar, so a date countdown
@@ -55,25 +55,15 @@ namespace Shutdown_Timer
             textTimeTime.Text = DateTime.Now.ToShortTimeString();
         }
 
-        private void LoadNetworkAdapters()
+        private void DisableAdapterList()
         {
             comboAdapters.IsEnabled = false;
         }
 
         private void LoadAndRunTask()
         {
-            LoadTask(OptionsText, false);
+            LoadTask(autoProfile, false);
             RunSelectedAction();
-        }
-
-        private void GetCPUINfo()
-        {
-            labelCPUHeaderInfo.Content = CpuHeaderText;
-            // The physical count comes from DelayMode and the logical count from DelaySeconds, so
-            // changing either field also changes this label.
-            lblCPUCores.Content = "Physcial: " + DelayMode + " Logical: " + DelaySeconds;
-            lblCPUSpeed.Content = CpuSpeedMhz + @"Mhz";
-            lblCPUArch.Content = CpuArchBits + @" Bit";
         }
 
         private void ShowDateInHistoryMessage()
@@ -86,7 +76,7 @@ namespace Shutdown_Timer
         /// Dispatcher.Invoke because WPF controls belong to the UI thread. The countdown methods
         /// below follow this same pattern.
         /// </summary>
-        private void TimerCountdownWork(object sender, DoWorkEventArgs e)
+        private void TimeCountdownWork(object sender, DoWorkEventArgs e)
         {
             CountdownState state = new CountdownState();
             state.Owner = this;
@@ -124,7 +114,7 @@ namespace Shutdown_Timer
             } while (true);
         }
 
-        private void ShutdownCountdownWork(object sender, DoWorkEventArgs e)
+        private void CpuAboveCountdownWork(object sender, DoWorkEventArgs e)
         {
             CountdownState state = new CountdownState();
             state.Owner = this;
@@ -152,7 +142,57 @@ namespace Shutdown_Timer
             } while (true);
         }
 
-        private void WakeupCountdownWork(object sender, DoWorkEventArgs e)
+        private void CpuBelowCountdownWork(object sender, DoWorkEventArgs e)
+        {
+            CountdownState state = new CountdownState();
+            state.Owner = this;
+            state.setTimer = 0;
+            this.Dispatcher.Invoke(new UiAction(state.ReadGlobalMinutes));
+            do
+            {
+                if (TimerWorker.CancellationPending)
+                {
+                    TimerWorker.CancelAsync();
+                    return;
+                }
+                if (state.setTimer <= 0)
+                {
+                    InitializeShutdownAction();
+                    return;
+                }
+
+                this.Dispatcher.Invoke(new UiAction(state.ShowCounter));
+                state.setTimer--;
+                System.Threading.Thread.Sleep(1000);
+            } while (true);
+        }
+
+        private void CpuTempAboveCountdownWork(object sender, DoWorkEventArgs e)
+        {
+            CountdownState state = new CountdownState();
+            state.Owner = this;
+            state.setTimer = 0;
+            this.Dispatcher.Invoke(new UiAction(state.ReadGlobalMinutes));
+            do
+            {
+                if (TimerWorker.CancellationPending)
+                {
+                    TimerWorker.CancelAsync();
+                    return;
+                }
+                if (state.setTimer <= 0)
+                {
+                    InitializeShutdownAction();
+                    return;
+                }
+
+                this.Dispatcher.Invoke(new UiAction(state.ShowCounter));
+                state.setTimer--;
+                System.Threading.Thread.Sleep(1000);
+            } while (true);
+        }
+
+        private void CpuTempBelowCountdownWork(object sender, DoWorkEventArgs e)
         {
             CountdownState state = new CountdownState();
             state.Owner = this;
@@ -202,7 +242,7 @@ namespace Shutdown_Timer
             } while (true);
         }
 
-        private void DateCountdownWork(object sender, DoWorkEventArgs e)
+        private void NetworkAboveCountdownWork(object sender, DoWorkEventArgs e)
         {
             CountdownState state = new CountdownState();
             state.Owner = this;
@@ -227,57 +267,7 @@ namespace Shutdown_Timer
             } while (true);
         }
 
-        private void PowerCountdownWork(object sender, DoWorkEventArgs e)
-        {
-            CountdownState state = new CountdownState();
-            state.Owner = this;
-            state.setTimer = 0;
-            this.Dispatcher.Invoke(new UiAction(state.ReadGlobalMinutes));
-            do
-            {
-                if (TimerWorker.CancellationPending)
-                {
-                    TimerWorker.CancelAsync();
-                    return;
-                }
-                if (state.setTimer <= 0)
-                {
-                    InitializeShutdownAction();
-                    return;
-                }
-
-                this.Dispatcher.Invoke(new UiAction(state.ShowCounter));
-                state.setTimer--;
-                System.Threading.Thread.Sleep(1000);
-            } while (true);
-        }
-
-        private void CancelCountdownWork(object sender, DoWorkEventArgs e)
-        {
-            CountdownState state = new CountdownState();
-            state.Owner = this;
-            state.setTimer = 0;
-            this.Dispatcher.Invoke(new UiAction(state.ReadGlobalMinutes));
-            do
-            {
-                if (TimerWorker.CancellationPending)
-                {
-                    TimerWorker.CancelAsync();
-                    return;
-                }
-                if (state.setTimer <= 0)
-                {
-                    InitializeShutdownAction();
-                    return;
-                }
-
-                this.Dispatcher.Invoke(new UiAction(state.ShowCounter));
-                state.setTimer--;
-                System.Threading.Thread.Sleep(1000);
-            } while (true);
-        }
-
-        private void LicenseCountdownWork(object sender, DoWorkEventArgs e)
+        private void NetworkBelowCountdownWork(object sender, DoWorkEventArgs e)
         {
             CountdownState state = new CountdownState();
             state.Owner = this;

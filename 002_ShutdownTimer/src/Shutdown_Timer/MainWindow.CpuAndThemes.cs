@@ -32,7 +32,7 @@ namespace Shutdown_Timer
 			{
 				// CPU temperature is read through Core Temp, so the temperature page opens only
 				// when that program is detected. Otherwise the user is offered the download page.
-				bool flag = CheckViaHelper("Core Temp");
+				bool flag = IsProcessRunning("Core Temp");
 				if (flag)
 				{
 					RunCpuTempWork(this.cpuTempMonitor);
@@ -54,7 +54,7 @@ namespace Shutdown_Timer
 			}
 		}
 
-		private void SrvBtn3_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+		private void OnMemoryClick(object sender, MouseButtonEventArgs e)
 		{
 			try
 			{
@@ -67,7 +67,7 @@ namespace Shutdown_Timer
 			}
 		}
 
-		private void OnAddCpuTaskClick(object sender, RoutedEventArgs e)
+		private void AddCpuUsageTaskClick(object sender, RoutedEventArgs e)
 		{
 			// Every task-adding path refuses to add anything until the licence state check passes
 			// and shows the licence dialog instead.
@@ -77,22 +77,22 @@ namespace Shutdown_Timer
 				MessageBox.Show(GetResourceString(GetLangResourceManager(), "codeLicenseWarning1"), "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 				this.license.ShowDialog();
 			}
-			else if (ForwardSupplementaryCheck(this.textCPUUValue.Text))
+			else if (IsValidNumber(this.textCPUUValue.Text))
 			{
 				try
 				{
 					this.tasks.Add(new Task
 					{
-						Name = "CPU Usage",
-						Condition = this.comboCPUUCondition.Text,
-						Value = this.textCPUUValue.Text,
+						Module = "CPU Usage",
+						FirstValue = this.comboCPUUCondition.Text,
+						SecondValue = this.textCPUUValue.Text,
 						Status = null,
 						Minutes = Convert.ToInt32(this.textCPUUMinutes.Text)
 					});
 					// The task panel is only opened after Add succeeds, so a failed conversion
 					// leaves both the list and the panel unchanged.
 					GoToVisualState(this.LayoutRoot, "TaskBoxOpen", true);
-					this.isTaskAdded = true;
+					this.isTaskBoxOpen = true;
 				}
 				catch (Exception ex)
 				{
@@ -208,7 +208,7 @@ namespace Shutdown_Timer
 			}
 		}
 
-		private void SilverBtn_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+		private void OnSilverSchemeClick(object sender, MouseButtonEventArgs e)
 		{
 			this.ChangeScheme("Silver");
 		}
@@ -218,7 +218,7 @@ namespace Shutdown_Timer
 			this.ChangeScheme("Blue");
 		}
 
-		private void OnAddIdleTaskClick(object sender, RoutedEventArgs e)
+		private void AddIdleTaskClick(object sender, RoutedEventArgs e)
 		{
 			bool flag = !CheckTextHandlerState(this.Watcher);
 			if (flag)
@@ -226,20 +226,20 @@ namespace Shutdown_Timer
 				MessageBox.Show(GetResourceString(GetLangResourceManager(), "codeLicenseWarning1"), "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 				this.license.ShowDialog();
 			}
-			else if (ForwardSupplementaryCheck(this.textIdleTime.Text))
+			else if (IsValidNumber(this.textIdleTime.Text))
 			{
 				try
 				{
 					this.tasks.Add(new Task
 					{
-						Name = "Idle",
-						Condition = this.textIdleTime.Text,
-						Value = null,
+						Module = "Idle",
+						FirstValue = this.textIdleTime.Text,
+						SecondValue = null,
 						Status = null,
 						Minutes = 0
 					});
 					GoToVisualState(this.LayoutRoot, "TaskBoxOpen", true);
-					this.isTaskAdded = true;
+					this.isTaskBoxOpen = true;
 				}
 				catch (Exception ex)
 				{

@@ -42,9 +42,9 @@ namespace Shutdown_Timer
         }
         private void OnUpdateWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (isTaskRunning)
+            if (isManualUpdateCheck)
             {
-                isTaskRunning = false;
+                isManualUpdateCheck = false;
             }
             if (UpdateWorker.IsBusy)
             {
@@ -80,7 +80,7 @@ namespace Shutdown_Timer
                     Dispatcher.Invoke(new UiAction(ShowNewUpdateState), new object[0]);
                     return;
                 }
-                Dispatcher.Invoke(new UiAction(codeCheckUpdateResult), new object[0]);
+                Dispatcher.Invoke(new UiAction(ShowUpToDateStatus), new object[0]);
             }
             catch (Exception)
             {
@@ -121,9 +121,9 @@ namespace Shutdown_Timer
             InitializeAppSettings(appSettings);
             // The flag is set before the modal dialog opens; ShowDialog blocks until the settings
             // window closes.
-            if (!isShuttingDown)
+            if (!settingsShown)
             {
-                isShuttingDown = true;
+                settingsShown = true;
             }
             appSettings.ShowDialog();
         }

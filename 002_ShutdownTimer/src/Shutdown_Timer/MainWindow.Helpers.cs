@@ -193,19 +193,19 @@ namespace Shutdown_Timer
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ForwardTextToTarget(object database, object path)
+        internal static void ConfigureDatabase(object database, object path)
         {
             ((SqliteDatabase)database).Configure((string)path);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object QueryTarget(object database, object query)
+        internal static object QueryScalar(object database, object query)
         {
             return ((SqliteDatabase)database).QueryScalar((string)query);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object ReadTargetValue(object monitor)
+        internal static object ReadMonitors(object monitor)
         {
             return ((NetworkTrafficMonitor)monitor).Monitors;
         }

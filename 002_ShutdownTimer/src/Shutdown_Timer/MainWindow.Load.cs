@@ -8,7 +8,7 @@ namespace Shutdown_Timer
     {
         /// <summary>
         /// Applies saved settings to the window in a fixed order: General, Appearence and
-        /// Notifications always, then Global only when IsRefreshing is set. If a key appears more
+        /// Notifications always, then Global only when rememberOptions is set. If a key appears more
         /// than once, the last row read wins.
         /// </summary>
         private void LoadSettingsFromDatabase()
@@ -20,7 +20,7 @@ namespace Shutdown_Timer
 
                 // The result is cast straight to DataTable, so any other return type throws and
                 // stops all loading.
-                var generalData = (DataTable)InvokeWrappedLookup(Database, queryGeneral);
+                var generalData = (DataTable)ExecuteQuery(Database, queryGeneral);
                 foreach (DataRow row in generalData.Rows)
                 {
                     // The "as" cast yields null for DBNull or non-string cells. Such a row then
@@ -30,35 +30,35 @@ namespace Shutdown_Timer
 
                     if (key == "checkForUpdates")
                     {
-                        IsUpdating = value == "1";
+                        checkForUpdates = value == "1";
                     }
 
                     else if (key == "forceClose")
                     {
-                        isStartupComplete = value == "1";
+                        forceClose = value == "1";
                     }
 
                     else if (key == "minimiseOnClose")
                     {
-                        isUpdateChecking = value == "1";
+                        minimiseOnClose = value == "1";
                     }
 
                     else if (key == "autoActivate")
                     {
-                        IsPasswordRequired = value == "1";
+                        autoActivate = value == "1";
                     }
 
                     else if (key == "autoProfile")
                     {
                         // An empty stored value is kept as null, so empty and missing rows look
                         // the same to later code.
-                        OptionsText = string.IsNullOrEmpty(value) ? null : value;
+                        autoProfile = string.IsNullOrEmpty(value) ? null : value;
                     }
                 }
 
                 // Appearance settings
                 const string queryAppearence = "SELECT * FROM Appearence";
-                var appearanceData = (DataTable)InvokeWrappedLookup(Database, queryAppearence);
+                var appearanceData = (DataTable)ExecuteQuery(Database, queryAppearence);
                 foreach (DataRow row in appearanceData.Rows)
                 {
                     string key = row["key"] as string;
@@ -70,8 +70,8 @@ namespace Shutdown_Timer
                         // already in use.
                         if (value == "Blue" || value == "Silver")
                         {
-                            updateVersion = value;
-                            ChangeScheme(updateVersion);
+                            colourScheme = value;
+                            ChangeScheme(colourScheme);
                         }
                     }
 
@@ -89,7 +89,7 @@ namespace Shutdown_Timer
 
                 // Notification settings
                 const string queryNotification = "SELECT * FROM Notifications";
-                var notificationData = (DataTable)InvokeWrappedLookup(Database, queryNotification);
+                var notificationData = (DataTable)ExecuteQuery(Database, queryNotification);
                 foreach (DataRow row in notificationData.Rows)
                 {
                     string key = row["key"] as string;
@@ -99,28 +99,28 @@ namespace Shutdown_Timer
                     switch (key)
                     {
                         case "minimiseEnable":
-                            isAutoStart = value == "1";
+                            minimiseToTray = value == "1";
                             break;
 
                         case "minimiseEnableAct":
-                            isPortableMode = value == "1";
+                            minimiseEnableAct = value == "1";
                             break;
 
                         case "alertWhenTimeNear":
-                            isFeedbackOpen = value == "1";
+                            alertWhenTimeNear = value == "1";
                             break;
                     }
                 }
 
-                // Per-condition values from Global are applied only when IsRefreshing is true. The
+                // Per-condition values from Global are applied only when rememberOptions is true. The
                 // three earlier tables are applied either way.
-                if (!IsRefreshing)
+                if (!rememberOptions)
                 {
                     return;
                 }
 
                 const string queryGlobal = "SELECT * FROM Global";
-                var globalData = (DataTable)InvokeWrappedLookup(Database, queryGlobal);
+                var globalData = (DataTable)ExecuteQuery(Database, queryGlobal);
                 foreach (DataRow row in globalData.Rows)
                 {
                     string module = row["module"] as string;
@@ -174,7 +174,7 @@ namespace Shutdown_Timer
                                     if (string.IsNullOrEmpty(value))
                                         break;
 
-                                    if (ForwardLocalCheck(value))
+                                    if (IsValidDate(value))
                                     {
                                         // Convert.ToDateTime parses with the current culture. A
                                         // past date is replaced by today, and only a date from
@@ -216,7 +216,7 @@ namespace Shutdown_Timer
 
                                     // A time that fails the check is replaced by the current time.
                                     // An empty value keeps the existing text.
-                                    textTimeTime.Text = ForwardSecondaryCheck(value)
+                                    textTimeTime.Text = IsValidTimeFormat(value)
                                         ? value
                                         : DateTime.Now.ToShortTimeString();
                                     break;
@@ -365,14 +365,14 @@ namespace Shutdown_Timer
                                     // stay in the same order.
                                     if (comboAdapters.SelectedIndex >= 0)
                                     {
-                                        ExecuteItemAction(AdapterSearcher);
-                                        ProcessItemWith(AdapterSearcher, NetworkAdapters[comboAdapters.SelectedIndex]);
+                                        ClearMonitors(AdapterSearcher);
+                                        AddMonitor(AdapterSearcher, NetworkAdapters[comboAdapters.SelectedIndex]);
 
                                         // Starting a BackgroundWorker that is already running
                                         // throws, so the worker is started only when idle.
-                                        if (!IsWorkerBusy(TimerWorker2))
+                                        if (!IsWorkerBusy(AdapterWorker))
                                         {
-                                            StartWorker(TimerWorker2);
+                                            StartWorker(AdapterWorker);
                                         }
                                     }
 

@@ -30,7 +30,7 @@ namespace Shutdown_Timer
 			//' Parse the Time
 			// The time is checked as a Time task's is: a 24-hour time, with or without leading
 			// zeros and seconds; anything else, such as "7:05 PM", is refused with a message.
-			if (ForwardSecondaryCheck(textWakeupTime.Text) == false)
+			if (IsValidTimeFormat(textWakeupTime.Text) == false)
 			{
 				ShowMessageBox("You have entered an invalid time, Please enter a time in the format hh:mm.", string.Empty, MessageBoxButton.OK, MessageBoxImage.Warning);
 				return;
@@ -91,7 +91,7 @@ namespace Shutdown_Timer
 		{
 			GoToVisualState(LayoutRoot, "WakeUpMoveIn", true);
 		}
-		private void OpenDialogWindow(System.Object a, System.Windows.RoutedEventArgs b)
+		private void OpenLicenseDialog(System.Object a, System.Windows.RoutedEventArgs b)
 		{
 			license.ShowDialog();
 		}
@@ -159,15 +159,15 @@ namespace Shutdown_Timer
 		}
 		private void ToggleTaskBox(System.Object a, System.Windows.Input.MouseButtonEventArgs b)
 		{
-			if (isTaskAdded == true)
+			if (isTaskBoxOpen == true)
 			{
 				GoToVisualState(LayoutRoot, "TaskBoxClose", true);
-				isTaskAdded = false;
+				isTaskBoxOpen = false;
 			}
 			else
 			{
 				GoToVisualState(LayoutRoot, "TaskBoxOpen", true);
-				isTaskAdded = true;
+				isTaskBoxOpen = true;
 			}
 		}
 		private void OnCalendarDateChanged(System.Object a, System.Windows.Controls.SelectionChangedEventArgs b)
@@ -182,14 +182,14 @@ namespace Shutdown_Timer
 		}
 		private void AddScheduledTask(System.Object a, System.Windows.RoutedEventArgs b)
 		{
-			if (ForwardSecondaryCheck(textTimeTime.Text) == false)
+			if (IsValidTimeFormat(textTimeTime.Text) == false)
 			{
 				ShowMessageBox("You have entered an invalid time, Please enter a time in the format hh:mm.", string.Empty, MessageBoxButton.OK, MessageBoxImage.Warning);
 				textTimeTime.SelectAll();
 				textTimeTime.Focus();
 				return;
 			}
-			else if (ForwardLocalCheck(textDate.Text) == false)
+			else if (IsValidDate(textDate.Text) == false)
 			{
 				ShowMessageBox("You have entered an invalid date, Please enter a correct date.", string.Empty, MessageBoxButton.OK, MessageBoxImage.Warning);
 				return;
@@ -220,10 +220,10 @@ namespace Shutdown_Timer
 				SetTaskMinutes(newtask, 0);
 				tasks.Add(newtask);
 
-				// Adding a task always leaves the task box open and keeps isTaskAdded in step with
+				// Adding a task always leaves the task box open and keeps isTaskBoxOpen in step with
 				// that visual state.
 				GoToVisualState(LayoutRoot, "TaskBoxOpen", true);
-				isTaskAdded = true;
+				isTaskBoxOpen = true;
 			}
 			catch (Exception ex)
 			{
@@ -232,11 +232,11 @@ namespace Shutdown_Timer
 		}
 		private void CloseTaskBox(System.Object a, System.Windows.Input.MouseButtonEventArgs b)
 		{
-			if (isTaskAdded == true)
+			if (isTaskBoxOpen == true)
 			{
 				GoToVisualState(LayoutRoot, "TaskBoxClose", true);
 			}
-			isTaskAdded = false;
+			isTaskBoxOpen = false;
 		}
 		private void RemoveSelectedTask(System.Object a, System.Windows.RoutedEventArgs b)
 		{
@@ -340,9 +340,8 @@ namespace Shutdown_Timer
 
 		private void UpdateCpuInfoLabels(System.Object a, System.Windows.Input.MouseButtonEventArgs b)
 		{
-			labelCPUHeaderInfo.Content = CpuHeaderText;
-			// DelayMode and DelaySeconds are shown here as the physical and logical core counts.
-			lblCPUCores.Content = "Physcial: " + DelayMode + " Logical: " + DelaySeconds;
+			labelCPUHeaderInfo.Content = CpuName;
+			lblCPUCores.Content = "Physcial: " + CpuCoreCount + " Logical: " + CpuLogicalProcessorCount;
 			lblCPUSpeed.Content = CpuSpeedMhz + "Mhz";
 			lblCPUArch.Content = CpuArchBits + " Bit";
 			TabCPU.SelectedIndex = 0;

@@ -66,9 +66,9 @@ namespace Shutdown_Timer
         foreach (Task item in tasks)
         {
           activeData.Add("Minutes", item.Minutes.ToString());
-          activeData.Add("FirstVal", item.FirstVal);
-          activeData.Add("SecondVal", item.SecondVal);
-          activeData.Add("ThirdVal", item.ThirdVal);
+          activeData.Add("FirstVal", item.FirstValue);
+          activeData.Add("SecondVal", item.SecondValue);
+          activeData.Add("ThirdVal", item.ThirdValue);
           activeData.Add("Module", item.Module);
           activeData.Add("Profile", tempProfile);
           Database.InsertRow("Profiles", activeData);

@@ -18,7 +18,7 @@ namespace Shutdown_Timer
     /// </summary>
     public partial class MainWindow : Window, IDataReceiver
     {
-        private static bool ValidateInput(object input)
+        private static bool IsValidDate(object input)
         {
             // Any FormatException from ParseDate counts as invalid input; other exception types
             // are not caught and reach the caller.
@@ -40,7 +40,7 @@ namespace Shutdown_Timer
             UpdateContext context = new UpdateContext();
             context.Owner = this;
             // Nothing is written unless a refresh is in progress.
-            if (!IsRefreshing)
+            if (!rememberOptions)
             {
                 return;
             }

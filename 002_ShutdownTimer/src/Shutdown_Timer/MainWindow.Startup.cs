@@ -30,15 +30,15 @@ namespace Shutdown_Timer
             state.Owner = this;
 
             // Timer worker
-            FirstRunWorker = new BackgroundWorker { WorkerSupportsCancellation = true, WorkerReportsProgress = true };
-            FirstRunWorker.DoWork += TimerWorker_DoWork;
+            TaskWorker = new BackgroundWorker { WorkerSupportsCancellation = true, WorkerReportsProgress = true };
+            TaskWorker.DoWork += TaskWorker_DoWork;
 
             // This method runs on a background worker, so every step that touches the window is
             // marshalled to the UI thread through Dispatcher.Invoke. Each call blocks until the UI
             // thread has finished it.
-            Dispatcher.Invoke(new UiAction(DateTimeDatePicker));
+            Dispatcher.Invoke(new UiAction(SetDatesAndConfigPaths));
 
-            ForwardTextToTarget(Database, ConfigDbPath);
+            ConfigureDatabase(Database, ConfigDbPath);
 
             ////////////////////////////////////////////////////////////////////////////////
             // CONFIG VERSION
@@ -47,7 +47,7 @@ namespace Shutdown_Timer
             try
             {
                 string configVersionQuery = "SELECT value FROM System WHERE key = \"configVersion\"";
-                configVersionValue = (string)QueryTarget(Database, configVersionQuery);
+                configVersionValue = (string)QueryScalar(Database, configVersionQuery);
             }
             catch
             {
@@ -102,7 +102,7 @@ namespace Shutdown_Timer
             try
             {
                 string firstRunQuery = "SELECT value FROM System WHERE key = \"firstRun\"";
-                firstRunValue = (string)QueryTarget(Database, firstRunQuery);
+                firstRunValue = (string)QueryScalar(Database, firstRunQuery);
             }
             catch (System.Exception ex)
             {
@@ -125,7 +125,7 @@ namespace Shutdown_Timer
                     string updateSystemIdQuery = "SELECT id FROM System WHERE key = \"firstRun\"";
                     // The row id is read back rather than assumed, because the firstRun row is
                     // matched by key.
-                    string updateSystemIdValue = (string)QueryTarget(Database, updateSystemIdQuery);
+                    string updateSystemIdValue = (string)QueryScalar(Database, updateSystemIdQuery);
                     Dictionary<string, string> opts = new Dictionary<string, string>();
                     opts.Add("key", "firstRun");
                     opts.Add("value", "0");
@@ -145,13 +145,13 @@ namespace Shutdown_Timer
 
             Watcher = new LicenseValidator();
 
-            string rememberOptionsValue = (string)QueryTarget(Database, "SELECT value FROM General WHERE key = \"rememberOptions\"");
+            string rememberOptionsValue = (string)QueryScalar(Database, "SELECT value FROM General WHERE key = \"rememberOptions\"");
 
             // Only the exact stored value "1" enables remembered options. Any other value,
             // including null, leaves the flag unchanged.
             if (rememberOptionsValue == "1")
             {
-                IsRefreshing = true;
+                rememberOptions = true;
             }
 
             // The time box and the process list are filled before the remembered options are
@@ -164,15 +164,15 @@ namespace Shutdown_Timer
             // PRIVACY
 
             string privacyQuery = "SELECT value FROM Privacy WHERE key = \"lockPassword\"";
-            state.lockPasswordVal = (string)QueryTarget(Database, privacyQuery);
+            state.lockPasswordVal = (string)QueryScalar(Database, privacyQuery);
 
             privacyQuery = "SELECT value FROM Privacy WHERE key = \"usePassword\"";
-            string usePasswordValue = (string)QueryTarget(Database, privacyQuery);
+            string usePasswordValue = (string)QueryScalar(Database, privacyQuery);
 
             // The password lock is enabled only when usePassword is exactly "1".
             if (usePasswordValue == "1")
             {
-                IsInitialized = true;
+                usePassword = true;
             }
 
             Dispatcher.Invoke(new UiAction(state.ApplyLockPassword));
@@ -189,9 +189,9 @@ namespace Shutdown_Timer
             UpdateWorker.RunWorkerCompleted += OnUpdateWorkerCompleted;
             UpdateWorker.WorkerSupportsCancellation = true;
 
-            // The update check starts only when IsUpdating is already set. The worker is still
+            // The update check starts only when checkForUpdates is already set. The worker is still
             // created and wired either way.
-            if (IsUpdating)
+            if (checkForUpdates)
             {
                 UpdateWorker.RunWorkerAsync();
             }
@@ -200,13 +200,13 @@ namespace Shutdown_Timer
             // NETWORK ADAPTERS
 
             AdapterSearcher = new NetworkTrafficMonitor();
-            NetworkAdapters = (PerformanceCounters.CounterTracker[])ReadTargetValue(AdapterSearcher);
+            NetworkAdapters = (PerformanceCounters.CounterTracker[])ReadMonitors(AdapterSearcher);
 
             // With no adapters the method returns here. The tray icon, the second timer worker
             // and the processor details are then never set up.
             if (NetworkAdapters.Length == 0)
             {
-                Dispatcher.Invoke(new UiAction(LoadNetworkAdapters));
+                Dispatcher.Invoke(new UiAction(DisableAdapterList));
                 ShowMessageBox(GetResourceString(GetLangResourceManager(), "codeNoNetworkAdapters"), GetResourceString(GetLangResourceManager(), "detailError"), MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
@@ -234,8 +234,8 @@ namespace Shutdown_Timer
             iconContextMenuItem1.Index = 1;
             iconContextMenuItem1.Text = (string)GetResourceString(GetLangResourceManager(), "codeExit");
 
-            iconContextMenuItem0.Click += OnWindowStateChanged2;
-            iconContextMenuItem1.Click += OnCountdownTick;
+            iconContextMenuItem0.Click += OnTrayRestoreClick;
+            iconContextMenuItem1.Click += OnTrayExitClick;
 
             // Status icon
             trayIcon = new NotifyIcon { Text = "Shutdown Timer" };
@@ -266,11 +266,11 @@ namespace Shutdown_Timer
             AddNotifyIconDoubleClickHandler(trayIcon, new MouseEventHandler(OnTrayIconMouseClick));
 
             // Timer worker
-            TimerWorker2 = new BackgroundWorker { WorkerSupportsCancellation = true };
-            TimerWorker2.DoWork += OnAdapterDoWork;
+            AdapterWorker = new BackgroundWorker { WorkerSupportsCancellation = true };
+            AdapterWorker.DoWork += OnAdapterDoWork;
 
-            // This step runs only when a password is required and OptionsText holds a value.
-            if (IsPasswordRequired && !String.IsNullOrEmpty(OptionsText))
+            // This step runs only when autoActivate is set and autoProfile holds a value.
+            if (autoActivate && !String.IsNullOrEmpty(autoProfile))
             {
                 Dispatcher.Invoke(new UiAction(LoadAndRunTask));
             }
@@ -282,17 +282,17 @@ namespace Shutdown_Timer
             {
                 // All readings share one try block. If one read throws, the values after it are
                 // left as they were, and the error is ignored.
-                CpuHeaderText = (string)ReadCpuName();
+                CpuName = (string)ReadCpuName();
                 CpuSpeedMhz = ReadCpuClockSpeed();
                 CpuArchBits = ReadCpuDataWidth();
-                DelaySeconds = ReadLogicalProcessorCount();
-                DelayMode = ReadCpuCoreCount();
+                CpuLogicalProcessorCount = ReadLogicalProcessorCount();
+                CpuCoreCount = ReadCpuCoreCount();
             }
             catch (Exception)
             {
             }
 
-            Dispatcher.Invoke(new UiAction(GetCPUINfo));
+            Dispatcher.Invoke(new UiAction(ShowCpuInfo));
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Shutdown_Timer
             public void InitializeTaskList()
             {
                 numberOfTasks = Owner.tasks.Count;
-                // OnViewStateChanged gives these back when the timer is stopped.
+                // OnCancelTimerClick gives these back when the timer is stopped.
                 Owner.btnActivate.Visibility = Visibility.Hidden;
                 Owner.itemSettings.IsEnabled = false;
                 Owner.iconFeedback.IsEnabled = false;
@@ -111,51 +111,51 @@ namespace Shutdown_Timer
         /// </summary>
         private sealed class DateConditionView
         {
-            public TimerState DateHelpers;
+            public TimerState State;
             public bool ignoreDate;
             public string conditionVal;
 
             public void UpdateConditionDisplay()
             {
-                MainWindow owner = DateHelpers.Owner;
-                Task task = owner.tasks[DateHelpers.currentTask[0]];
+                MainWindow owner = State.Owner;
+                Task task = owner.tasks[State.currentTask[0]];
                 ignoreDate = task.FirstValue == "ignored";
                 conditionVal = ignoreDate ? "" : task.FirstValue;
                 owner.lblTimerConditionValue.Content = conditionVal + " " + task.SecondValue;
                 if (ignoreDate)
                 {
-                    owner.lblTimerTask.Content = DateHelpers.currentTask[0] + 1 + ". When the Time is " + task.SecondValue;
+                    owner.lblTimerTask.Content = State.currentTask[0] + 1 + ". When the Time is " + task.SecondValue;
                 }
                 else
                 {
-                    owner.lblTimerTask.Content = DateHelpers.currentTask[0] + 1 + ". When the Date is " + task.FirstValue + " and the System Time is " + task.SecondValue;
+                    owner.lblTimerTask.Content = State.currentTask[0] + 1 + ". When the Date is " + task.FirstValue + " and the System Time is " + task.SecondValue;
                     owner.lblTimerCondition.Content = "Date & Time:";
                 }
             }
         }
 
-        private sealed class DateTrigger
+        private sealed class DateWaitView
         {
             public DateConditionView DateCondition;
-            public TimerState WaitHelpers;
+            public TimerState State;
             public string dateCond;
 
             public void ShowDateWaiting()
             {
-                WaitHelpers.Owner.lblTimerStatus.Content = "Waiting for Date condition to be met, " + dateCond;
+                State.Owner.lblTimerStatus.Content = "Waiting for Date condition to be met, " + dateCond;
             }
         }
 
         private sealed class TimeConditionView
         {
             public DateConditionView DateView;
-            public TimerState TimeHelpers;
+            public TimerState State;
             public double totalMins;
             public string timeCond;
 
             public void UpdateTimeCondition()
             {
-                MainWindow owner = TimeHelpers.Owner;
+                MainWindow owner = State.Owner;
                 if (totalMins > 0)
                 {
                     owner.lblTimerCondition.Content = "Time Remaining:";
@@ -171,16 +171,16 @@ namespace Shutdown_Timer
 
         private sealed class CpuConditionView
         {
-            public TimerState CpuHelpers;
+            public TimerState State;
             public double currentCpuU;
 
             public void UpdateCpuCondition()
             {
-                MainWindow owner = CpuHelpers.Owner;
-                Task task = owner.tasks[CpuHelpers.currentTask[0]];
+                MainWindow owner = State.Owner;
+                Task task = owner.tasks[State.currentTask[0]];
                 owner.lblTimerCondition.Content = "CPU Usage:";
                 owner.lblTimerConditionValue.Content = currentCpuU + "%";
-                owner.lblTimerTask.Content = CpuHelpers.currentTask[0] + 1 + ". When the CPU Usage is " + task.FirstValue + " " + task.SecondValue + "%";
+                owner.lblTimerTask.Content = State.currentTask[0] + 1 + ". When the CPU Usage is " + task.FirstValue + " " + task.SecondValue + "%";
             }
         }
 
@@ -188,7 +188,7 @@ namespace Shutdown_Timer
         /// Shows a Network Usage task: direction in the first value, comparison in the second,
         /// speed in the third.
         /// </summary>
-        private sealed class ValueTrigger
+        private sealed class NetworkConditionView
         {
             public TimerState State;
             public object adapter;
@@ -218,7 +218,7 @@ namespace Shutdown_Timer
         /// <summary>
         /// Shows a Wake Up Timer task with the date and program chosen on the wake-up page.
         /// </summary>
-        private sealed class TaskEntry
+        private sealed class WakeUpConditionView
         {
             public TimerState State;
             public string enteredStr;
@@ -278,19 +278,19 @@ namespace Shutdown_Timer
                 }
                 else if (action == "Shutdown")
                 {
-                    sht.ShutDown(Owner.isStartupComplete);
+                    sht.ShutDown(Owner.forceClose);
                 }
                 else if (action == "Restart")
                 {
-                    sht.Restart(Owner.isStartupComplete);
+                    sht.Restart(Owner.forceClose);
                 }
                 else if (action == "Log Off")
                 {
-                    sht.LogOff(Owner.isStartupComplete);
+                    sht.LogOff(Owner.forceClose);
                 }
                 else if (action == "Sleep")
                 {
-                    sht.Sleep(Owner.isStartupComplete);
+                    sht.Sleep(Owner.forceClose);
                 }
             }
         }
@@ -311,7 +311,7 @@ namespace Shutdown_Timer
             /// </summary>
             public void ApplyLockPassword()
             {
-                if (Owner.IsInitialized)
+                if (Owner.usePassword)
                 {
                     string password = Microsoft.VisualBasic.Interaction.InputBox("Please enter the password.", "Shutdown Timer", "");
                     if (Settings.EncryptText(password) != lockPasswordVal)

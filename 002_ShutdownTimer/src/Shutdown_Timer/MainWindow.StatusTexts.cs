@@ -19,7 +19,7 @@ namespace Shutdown_Timer
 		#region AfterClosingTaskbarTimer>BGW
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void RunShutdownCountdown(object a, DoWorkEventArgs b)
+		private void ProcessRunningCountdownWork(object a, DoWorkEventArgs b)
 		{
 			// The counter starts at 0 and only the callback may set it, so it must run before the
 			// loop. If the callback leaves it at 0 or less, the action starts on the first pass.
@@ -53,7 +53,7 @@ namespace Shutdown_Timer
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void RunTimerCountdown(object a, DoWorkEventArgs b)
+		private void ProcessStoppedCountdownWork(object a, DoWorkEventArgs b)
 		{
 			var param = new CountdownState();
 			param.Owner = this;
@@ -67,7 +67,7 @@ namespace Shutdown_Timer
 					TimerWorker.CancelAsync();
 					return;
 				}
-				// Same loop as RunShutdownCountdown with the branches reversed: positive counts
+				// Same loop as ProcessRunningCountdownWork with the branches reversed: positive counts
 				// tick, and zero or less starts the action.
 				if (param.setTimer > 0)
 				{
@@ -104,12 +104,12 @@ namespace Shutdown_Timer
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void codeCheckUpdateResult()
+		private void ShowUpToDateStatus()
 		{
 			labelFooterStatus.Content = LangResources.ResourceManager.GetString("codeUpdatesLatest");
-			// The dialog appears only while isTaskRunning is set. Otherwise only the footer label
+			// The dialog appears only while isManualUpdateCheck is set. Otherwise only the footer label
 			// changes.
-			if (isTaskRunning)
+			if (isManualUpdateCheck)
 			{
 				MessageBox.Show(LangResources.ResourceManager.GetString("codeUpdatesLatest1"), "", MessageBoxButton.OK, MessageBoxImage.Information);
 			}
@@ -133,10 +133,8 @@ namespace Shutdown_Timer
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ShowCpuInfo()
 		{
-			labelCPUHeaderInfo.Content = CpuHeaderText;
-			// The core counts come from DelayMode (physical) and DelaySeconds (logical), not from
-			// CPU-named fields.
-			lblCPUCores.Content = "Physcial: " + DelayMode + " Logical: " + DelaySeconds;
+			labelCPUHeaderInfo.Content = CpuName;
+			lblCPUCores.Content = "Physcial: " + CpuCoreCount + " Logical: " + CpuLogicalProcessorCount;
 			lblCPUSpeed.Content = CpuSpeedMhz + "Mhz";
 			lblCPUArch.Content = CpuArchBits + " Bit";
 		}

@@ -13,7 +13,7 @@ namespace Shutdown_Timer
     {
         #region Support Methods
         //Background worker that checks the current task once per second
-        private void TimerWorker_DoWork(object sender, DoWorkEventArgs e)
+        private void TaskWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             // Reset on every Time pass below, so its value only matters within a single loop
             // iteration.
@@ -45,9 +45,9 @@ namespace Shutdown_Timer
             // callbacks below have something to update.
             InvokeOnDispatcher(GetDispatcher(this), new UiAction(schedCtrl.InitializeTaskList), new object[0]);
 
-            // The loop exits on cancellation of FirstRunWorker, not of TimerWorker. Every branch
+            // The loop exits on cancellation of TaskWorker, not of TimerWorker. Every branch
             // that starts the final countdown returns, so no later pass adds it again.
-            while (!IsWorkerCancellationPending(FirstRunWorker))
+            while (!IsWorkerCancellationPending(TaskWorker))
             {
                 // This one-second sleep is what makes each tickTimer decrement equal one second.
                 SleepThread(1000);
@@ -59,7 +59,7 @@ namespace Shutdown_Timer
                 if (AreStringsEqual(GetTaskModule(tasks[schedCtrl.currentTask[0]]), "Time"))
                 {
                     DateConditionView dateView = new DateConditionView();
-                    dateView.DateHelpers = schedCtrl;
+                    dateView.State = schedCtrl;
                     dateView.ignoreDate = false;
                     checkTime = false;
                     dateView.conditionVal = "";
@@ -83,9 +83,9 @@ namespace Shutdown_Timer
                         }
                         else
                         {
-                            DateTrigger dateTrigger = new DateTrigger();
+                            DateWaitView dateTrigger = new DateWaitView();
                             dateTrigger.DateCondition = dateView;
-                            dateTrigger.WaitHelpers = schedCtrl;
+                            dateTrigger.State = schedCtrl;
                             DateTime targetDate = ParseDate(GetTaskFirstValue(tasks[schedCtrl.currentTask[0]]));
                             DateTime now = GetCurrentDateTime();
                             TimeSpan untilDate = targetDate.Subtract(now);
@@ -138,7 +138,7 @@ namespace Shutdown_Timer
                             // loop.
                             if (schedCtrl.currentTask[0] + 1 >= schedCtrl.numberOfTasks)
                             {
-                                AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(TimerCountdownWork));
+                                AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(TimeCountdownWork));
                                 if (!IsWorkerBusy(TimerWorker))
                                 {
                                     StartWorker(TimerWorker);
@@ -154,7 +154,7 @@ namespace Shutdown_Timer
                         {
                             TimeConditionView timeView = new TimeConditionView();
                             timeView.DateView = dateView;
-                            timeView.TimeHelpers = schedCtrl;
+                            timeView.State = schedCtrl;
                             DateTime targetTime = ParseDate(GetTaskSecondValue(tasks[schedCtrl.currentTask[0]]));
                             DateTime currentTime = GetCurrentDateTime();
                             TimeSpan untilTime = targetTime.Subtract(currentTime);
@@ -195,7 +195,7 @@ namespace Shutdown_Timer
                 if (AreStringsEqual(GetTaskModule(tasks[schedCtrl.currentTask[0]]), "CPU Usage"))
                 {
                     CpuConditionView cpuView = new CpuConditionView();
-                    cpuView.CpuHelpers = schedCtrl;
+                    cpuView.State = schedCtrl;
                     RunCpuUsageWork(cpuUsageMonitor);
                     cpuView.currentCpuU = FloorValue(GetCpuUsage());
                     InvokeOnDispatcher(GetDispatcher(this), new UiAction(cpuView.UpdateCpuCondition), new object[0]);
@@ -220,7 +220,7 @@ namespace Shutdown_Timer
                                 }
                                 else if (schedCtrl.currentTask[0] + 1 >= schedCtrl.numberOfTasks)
                                 {
-                                    AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(ShutdownCountdownWork));
+                                    AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(CpuAboveCountdownWork));
                                     if (!IsWorkerBusy(TimerWorker))
                                     {
                                         StartWorker(TimerWorker);
@@ -256,7 +256,7 @@ namespace Shutdown_Timer
                                     // attaching its handler. The worker already had it set when it
                                     // was created.
                                     SetWorkerSupportsCancellation(TimerWorker, true);
-                                    AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(WakeupCountdownWork));
+                                    AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(CpuBelowCountdownWork));
                                     if (!IsWorkerBusy(TimerWorker))
                                     {
                                         StartWorker(TimerWorker);
@@ -299,7 +299,7 @@ namespace Shutdown_Timer
                                 }
                                 else if (schedCtrl.currentTask[0] + 1 >= schedCtrl.numberOfTasks)
                                 {
-                                    AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(IdleCountdownWork));
+                                    AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(CpuTempAboveCountdownWork));
                                     if (!IsWorkerBusy(TimerWorker))
                                     {
                                         StartWorker(TimerWorker);
@@ -329,7 +329,7 @@ namespace Shutdown_Timer
                                 }
                                 else if (schedCtrl.currentTask[0] + 1 >= schedCtrl.numberOfTasks)
                                 {
-                                    AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(DateCountdownWork));
+                                    AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(CpuTempBelowCountdownWork));
                                     if (!IsWorkerBusy(TimerWorker))
                                     {
                                         StartWorker(TimerWorker);
@@ -438,7 +438,7 @@ namespace Shutdown_Timer
                     }
                     else if (schedCtrl.currentTask[0] + 1 >= schedCtrl.numberOfTasks)
                     {
-                        AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(PowerCountdownWork));
+                        AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(IdleCountdownWork));
                         // If the worker is already busy, DoWork returns and polling ends here.
                         if (IsWorkerBusy(TimerWorker))
                         {
@@ -456,7 +456,7 @@ namespace Shutdown_Timer
 
                 if (AreStringsEqual(GetTaskModule(tasks[schedCtrl.currentTask[0]]), "Network Usage"))
                 {
-                    ValueTrigger trigger = new ValueTrigger();
+                    NetworkConditionView trigger = new NetworkConditionView();
                     trigger.State = schedCtrl;
                     trigger.adapter = null;
                     InvokeOnDispatcher(GetDispatcher(this), new UiAction(trigger.LoadAdapter), new object[0]);
@@ -471,12 +471,12 @@ namespace Shutdown_Timer
                         {
                             // The speed is rounded to 2 decimal places before comparing, so a
                             // difference smaller than 0.01 never triggers Above or Below.
-                            trigger.value = RoundDecimal(ConvertDoubleToDecimal(cpuTempThreshold), 2);
+                            trigger.value = RoundDecimal(ConvertDoubleToDecimal(downloadSpeed), 2);
                             InvokeOnDispatcher(GetDispatcher(this), new UiAction(trigger.ShowDownloadSpeed), new object[0]);
                         }
                         else if (AreStringsEqual(conditionStr, "Upload"))
                         {
-                            trigger.value = RoundDecimal(ConvertDoubleToDecimal(tempValue), 2);
+                            trigger.value = RoundDecimal(ConvertDoubleToDecimal(uploadSpeed), 2);
                             InvokeOnDispatcher(GetDispatcher(this), new UiAction(trigger.ShowUploadSpeed), new object[0]);
                         }
                     }
@@ -498,7 +498,7 @@ namespace Shutdown_Timer
                                 }
                                 else if (schedCtrl.currentTask[0] + 1 >= schedCtrl.numberOfTasks)
                                 {
-                                    AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(CancelCountdownWork));
+                                    AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(NetworkAboveCountdownWork));
                                     if (!IsWorkerBusy(TimerWorker))
                                     {
                                         StartWorker(TimerWorker);
@@ -528,7 +528,7 @@ namespace Shutdown_Timer
                                 }
                                 else if (schedCtrl.currentTask[0] + 1 >= schedCtrl.numberOfTasks)
                                 {
-                                    AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(LicenseCountdownWork));
+                                    AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(NetworkBelowCountdownWork));
                                     if (!IsWorkerBusy(TimerWorker))
                                     {
                                         StartWorker(TimerWorker);
@@ -561,7 +561,7 @@ namespace Shutdown_Timer
                     {
                         if (AreStringsEqual(conditionStr, "Running"))
                         {
-                            if (CheckViaHelper(GetTaskFirstValue(tasks[schedCtrl.currentTask[0]])))
+                            if (IsProcessRunning(GetTaskFirstValue(tasks[schedCtrl.currentTask[0]])))
                             {
                                 if (schedCtrl.tickTimer > 0)
                                 {
@@ -570,7 +570,7 @@ namespace Shutdown_Timer
                                 }
                                 else if (schedCtrl.currentTask[0] + 1 >= schedCtrl.numberOfTasks)
                                 {
-                                    AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(RunShutdownCountdown));
+                                    AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(ProcessRunningCountdownWork));
                                     if (!IsWorkerBusy(TimerWorker))
                                     {
                                         StartWorker(TimerWorker);
@@ -593,7 +593,7 @@ namespace Shutdown_Timer
                         {
                             // The logic is the reverse of Running: finding the program resets the
                             // timer, and its absence counts down.
-                            if (CheckViaHelper(GetTaskFirstValue(tasks[schedCtrl.currentTask[0]])))
+                            if (IsProcessRunning(GetTaskFirstValue(tasks[schedCtrl.currentTask[0]])))
                             {
                                 schedCtrl.tickTimer = GetTaskMinutes(tasks[schedCtrl.currentTask[0]]) * 60;
                                 InvokeOnDispatcher(GetDispatcher(this), new UiAction(schedCtrl.ShowWaitingProcessStoppedStatus), new object[0]);
@@ -605,7 +605,7 @@ namespace Shutdown_Timer
                             }
                             else if (schedCtrl.currentTask[0] + 1 >= schedCtrl.numberOfTasks)
                             {
-                                AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(RunTimerCountdown));
+                                AddDoWorkHandler(TimerWorker, new DoWorkEventHandler(ProcessStoppedCountdownWork));
                                 if (!IsWorkerBusy(TimerWorker))
                                 {
                                     StartWorker(TimerWorker);
@@ -623,7 +623,7 @@ namespace Shutdown_Timer
 
                 if (AreStringsEqual(GetTaskModule(tasks[schedCtrl.currentTask[0]]), "Wake Up Timer"))
                 {
-                    TaskEntry entry = new TaskEntry();
+                    WakeUpConditionView entry = new WakeUpConditionView();
                     entry.State = schedCtrl;
                     entry.enteredStr = null;
                     InvokeOnDispatcher(GetDispatcher(this), new UiAction(entry.ReadEnteredDate), new object[0]);
@@ -660,9 +660,9 @@ namespace Shutdown_Timer
                 }
             }
 
-            // This is reached only when FirstRunWorker is cancelled. The branches that return skip
+            // This is reached only when TaskWorker is cancelled. The branches that return skip
             // it.
-            CancelWorker(FirstRunWorker);
+            CancelWorker(TaskWorker);
         }
         #endregion
     }

@@ -6,8 +6,8 @@ namespace Shutdown_Timer
     public partial class MainWindow : Window, IDataReceiver
     {
         /// <summary>
-        /// Restores the window from the tray icon; the icon is hidden here only while update
-        /// checking or portable mode is set.
+        /// Restores the window from the tray icon; the icon is hidden here only while
+        /// minimiseOnClose or minimiseEnableAct is set.
         /// </summary>
         private void OnTrayIconMouseClick(object sender, System.Windows.Forms.MouseEventArgs e)
         {
@@ -16,7 +16,7 @@ namespace Shutdown_Timer
             {
                 SetWindowState(Window, WindowState.Normal);
             }
-            if (isUpdateChecking || isPortableMode)
+            if (minimiseOnClose || minimiseEnableAct)
             {
                 if (IsTrayIconVisible(trayIcon))
                 {
@@ -28,30 +28,30 @@ namespace Shutdown_Timer
         /// <summary>
         /// When the countdown ends, the tray icon is hidden before the window is closed.
         /// </summary>
-        private void OnCountdownTick(object sender, EventArgs e)
+        private void OnTrayExitClick(object sender, EventArgs e)
         {
             SetNotifyIconVisible(trayIcon, false);
             if (!IsAlwaysFalse())
             {
-                isUpdateChecking = false;
+                minimiseOnClose = false;
             }
             CloseWindow(this);
         }
 
-        private void OnWindowStateChanged2(object sender, EventArgs e)
+        private void OnTrayRestoreClick(object sender, EventArgs e)
         {
             ShowWindow(this);
             if (IsAlwaysTrue())
             {
-                if (isUpdateChecking || (IsAlwaysTrue() && isPortableMode))
+                if (minimiseOnClose || (IsAlwaysTrue() && minimiseEnableAct))
                 {
                     if (IsTrayIconVisible(trayIcon))
                     {
                         SetNotifyIconVisible(trayIcon, false);
                     }
                 }
-                // This check hides a still-visible icon whatever the update-checking and
-                // portable-mode flags are.
+                // This check hides a still-visible icon whatever minimiseOnClose and
+                // minimiseEnableAct are.
                 if (IsTrayIconVisible(trayIcon))
                 {
                     SetNotifyIconVisible(trayIcon, false);

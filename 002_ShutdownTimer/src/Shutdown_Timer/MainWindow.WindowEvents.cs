@@ -17,9 +17,9 @@ namespace Shutdown_Timer
         // Closing to tray
         private void OnWindowClosing(object sender, CancelEventArgs e)
         {
-            // While the update check flag is set, closing only hides the window to the tray and
+            // While minimiseOnClose is set, closing only hides the window to the tray and
             // cancels the close, so the process keeps running.
-            if (isUpdateChecking)
+            if (minimiseOnClose)
             {
                 if (!trayIcon.Visible)
                 {
@@ -44,7 +44,7 @@ namespace Shutdown_Timer
             }
         }
 
-        private void OnHeaderMouseDown(object sender, MouseButtonEventArgs e)
+        private void OnRefreshProcessMouseDown(object sender, MouseButtonEventArgs e)
         {
             PopulateProcessList();
         }
@@ -64,9 +64,9 @@ namespace Shutdown_Timer
                 return;
             }
 
-            if (!FirstRunWorker.IsBusy)
+            if (!TaskWorker.IsBusy)
             {
-                FirstRunWorker.RunWorkerAsync();
+                TaskWorker.RunWorkerAsync();
             }
 
             if (comboAction.Text == "Open Web Page")
@@ -100,19 +100,19 @@ namespace Shutdown_Timer
         }
 
         #region Network Adapters Timer
-        private void OnAdapterListLoaded(object sender, EventArgs e)
+        private void OnAdapterDropDownClosed(object sender, EventArgs e)
         {
             // Nothing is started until an adapter is chosen; index 0 is the first adapter.
             if (comboAdapters.SelectedIndex < 0) return;
 
-            ExecuteItemAction(AdapterSearcher);
-            ProcessItemWith(AdapterSearcher, NetworkAdapters[comboAdapters.SelectedIndex]);
+            ClearMonitors(AdapterSearcher);
+            AddMonitor(AdapterSearcher, NetworkAdapters[comboAdapters.SelectedIndex]);
 
             // RunWorkerAsync throws if the worker is already running, so it is only started when
             // idle; the same guard is used for every worker below.
-            if (!TimerWorker2.IsBusy)
+            if (!AdapterWorker.IsBusy)
             {
-                TimerWorker2.RunWorkerAsync();
+                AdapterWorker.RunWorkerAsync();
             }
         }
 
@@ -121,36 +121,36 @@ namespace Shutdown_Timer
             object adapter = null;
 
             // CancelAsync from the unload handler ends the loop at its next pass.
-            while (!TimerWorker2.CancellationPending)
+            while (!AdapterWorker.CancellationPending)
             {
                 // The combo box belongs to the UI thread, so the selected adapter is read through
                 // the dispatcher on every pass; a selection change takes effect on the next loop.
                 this.Dispatcher.Invoke(new Action(() => { adapter = NetworkAdapters[comboAdapters.SelectedIndex]; }), new object[0]);
 
-                cpuTempThreshold = ReadFirstMetric(adapter);
-                tempValue = ReadSecondMetric(adapter);
+                downloadSpeed = ReadReceivedKilobytes(adapter);
+                uploadSpeed = ReadSentKilobytes(adapter);
                 // The page shows both readings in the form the timer page's speed status uses.
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    labelDownloadSpeed.Content = "Download Speed: " + RoundDecimal(ConvertDoubleToDecimal(cpuTempThreshold), 2) + " kbps";
-                    labelUploadSpeed.Content = "Upload Speed: " + RoundDecimal(ConvertDoubleToDecimal(tempValue), 2) + " kbps";
+                    labelDownloadSpeed.Content = "Download Speed: " + RoundDecimal(ConvertDoubleToDecimal(downloadSpeed), 2) + " kbps";
+                    labelUploadSpeed.Content = "Upload Speed: " + RoundDecimal(ConvertDoubleToDecimal(uploadSpeed), 2) + " kbps";
                 }), new object[0]);
                 // Sampling every 500 ms keeps the polling loop from spinning a core.
                 Thread.Sleep(500); // Delay here
             }
         }
 
-        private void OnUnloadedCleanup(object sender, EventArgs e)
+        private void OnWindowUnloaded(object sender, EventArgs e)
         {
-            if (TimerWorker2.IsBusy)
+            if (AdapterWorker.IsBusy)
             {
-                TimerWorker2.CancelAsync();
+                AdapterWorker.CancelAsync();
             }
         }
         #endregion
 
         #region OpenFile
-        private void OnBrowseProcessClicked(object sender, EventArgs e)
+        private void OnProcessDropDownClosed(object sender, EventArgs e)
         {
             if (comboProcess.Text == _LangM.GetString("codeProcessCombo1"))
             {
@@ -180,12 +180,12 @@ namespace Shutdown_Timer
         }
         #endregion
 
-        private void OnClockTick(object sender, EventArgs e)
+        private void OnWindowClosed(object sender, EventArgs e)
         {
             Application.Current.Shutdown();
         }
 
-        private void OnViewStateChanged(object sender, RoutedEventArgs e)
+        private void OnCancelTimerClick(object sender, RoutedEventArgs e)
         {
             // Stopping resets the view: both workers get a cancel request, every timer label goes
             // back to "..", and the menus are enabled again.
@@ -194,9 +194,9 @@ namespace Shutdown_Timer
             {
                 TimerWorker.CancelAsync();
             }
-            if (FirstRunWorker.IsBusy == true)
+            if (TaskWorker.IsBusy == true)
             {
-                FirstRunWorker.CancelAsync();
+                TaskWorker.CancelAsync();
             }
 
             // The timer panel is moved out before the home state is entered, so the two
@@ -216,7 +216,7 @@ namespace Shutdown_Timer
             menu.IsEnabled = true;
         }
 
-        private void OnRefreshClick(object sender, RoutedEventArgs e)
+        private void OnExitClick(object sender, RoutedEventArgs e)
         {
             Application.Current.Shutdown();
         }
@@ -248,9 +248,9 @@ namespace Shutdown_Timer
         #region Minimize to tray
         private void OnWindowStateChanged(object sender, EventArgs e)
         {
-            // Minimizing hides to the tray only when isAutoStart is set; returning to Normal
+            // Minimizing hides to the tray only when minimiseToTray is set; returning to Normal
             // always removes the tray icon.
-            if (Window.WindowState == WindowState.Minimized && isAutoStart)
+            if (Window.WindowState == WindowState.Minimized && minimiseToTray)
             {
                 Hide();
                 if (!trayIcon.Visible)
@@ -313,7 +313,7 @@ namespace Shutdown_Timer
         #region textBox Events
         private void OnCpuValueKeyUp(object sender, KeyEventArgs e)
         {
-            if (ForwardSupplementaryCheck(textCPUUValue.Text) == false)
+            if (IsValidNumber(textCPUUValue.Text) == false)
             {
                 // Invalid input is replaced with the default 50 and selected so that the next
                 // keystroke overwrites it.
@@ -333,7 +333,7 @@ namespace Shutdown_Timer
 
         private void OnNetworkValueKeyUp(object sender, KeyEventArgs e)
         {
-            if (ForwardSupplementaryCheck(textNetworkValue.Text) == false)
+            if (IsValidNumber(textNetworkValue.Text) == false)
             {
                 textNetworkValue.Clear();
                 textNetworkValue.Text = "100";
@@ -364,7 +364,7 @@ namespace Shutdown_Timer
             // running check leaves that check's flag as it is.
             if (!UpdateWorker.IsBusy)
             {
-                isTaskRunning = true;
+                isManualUpdateCheck = true;
                 UpdateWorker.RunWorkerAsync();
             }
             else

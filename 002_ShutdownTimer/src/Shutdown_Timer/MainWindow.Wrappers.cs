@@ -70,7 +70,7 @@ namespace Shutdown_Timer
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static void RunCpuUsageWork(object module)
 		{
-			((CPUUsage)module).DoSomeWork();
+			((CPUUsage)module).Start();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -89,19 +89,19 @@ namespace Shutdown_Timer
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static void RunCpuTempWork(object module)
 		{
-			((CPUTemp)module).DoSomeWork();
+			((CPUTemp)module).Start();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static void RunMemUsageWork(object module)
 		{
-			((MemUsage)module).DoSomeWork();
+			((MemUsage)module).Start();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static void RunIdleWork(object module)
 		{
-			((Idle)module).DoSomeWork();
+			((Idle)module).Start();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -152,12 +152,6 @@ namespace Shutdown_Timer
 		internal static bool IsDecimalLess(decimal left, decimal right)
 		{
 			return left < right;
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static bool CheckViaHelper(object value)
-		{
-			return IsProcessRunning(value);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -215,7 +209,7 @@ namespace Shutdown_Timer
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static object InvokeWrappedLookup(object database, object query)
+		internal static object ExecuteQuery(object database, object query)
 		{
 			return ((SqliteDatabase)database).ExecuteQuery((string)query);
 		}
@@ -274,12 +268,6 @@ namespace Shutdown_Timer
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static bool ForwardLocalCheck(object value)
-		{
-			return ValidateInput(value);
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static bool IsDateBefore(DateTime left, DateTime right)
 		{
 			// DateTime comparison ignores Kind, so local and UTC values compare by raw ticks.
@@ -290,12 +278,6 @@ namespace Shutdown_Timer
 		internal static void SetCalendarDisplayDate(object calendar, DateTime date)
 		{
 			((Microsoft.Windows.Controls.Calendar)calendar).DisplayDate = date;
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static bool ForwardSecondaryCheck(object value)
-		{
-			return IsValidTimeFormat(value);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -312,13 +294,13 @@ namespace Shutdown_Timer
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void ExecuteItemAction(object monitor)
+		internal static void ClearMonitors(object monitor)
 		{
 			((NetworkTrafficMonitor)monitor).ClearMonitors();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void ProcessItemWith(object monitor, object tracker)
+		internal static void AddMonitor(object monitor, object tracker)
 		{
 			((NetworkTrafficMonitor)monitor).AddMonitor((CounterTracker)tracker);
 		}
@@ -629,15 +611,15 @@ namespace Shutdown_Timer
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static double ReadFirstMetric(object tracker)
+		internal static double ReadReceivedKilobytes(object tracker)
 		{
-			return ((CounterTracker)tracker).GetDeltaKilobytes();
+			return ((CounterTracker)tracker).GetReceivedKilobytes();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static double ReadSecondMetric(object tracker)
+		internal static double ReadSentKilobytes(object tracker)
 		{
-			return ((CounterTracker)tracker).GetBaseDeltaKilobytes();
+			return ((CounterTracker)tracker).GetSentKilobytes();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -656,12 +638,6 @@ namespace Shutdown_Timer
 		internal static bool MatchesRegexPattern(object input, object pattern)
 		{
 			return Regex.IsMatch((string)input, (string)pattern);
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static bool ForwardSupplementaryCheck(object value)
-		{
-			return IsValidNumber(value);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

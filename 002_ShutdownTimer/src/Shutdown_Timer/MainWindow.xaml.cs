@@ -65,35 +65,35 @@ namespace Shutdown_Timer
         private float cpuLoadPercent;
         private float availableRam;
         private int idleTime;
-        private bool isShuttingDown;
-        private bool isTaskAdded;
+        private bool settingsShown;
+        private bool isTaskBoxOpen;
 
         private System.Windows.Forms.NotifyIcon trayIcon;
 
-        internal bool isStartupComplete = true;
-        internal bool IsRefreshing;
-        internal bool isAutoStart;
-        internal bool isPortableMode;
-        internal bool isFeedbackOpen;
-        internal bool IsUpdating = true;
-        private bool isTaskRunning;
-        internal bool IsInitialized;
-        internal bool IsPasswordRequired;
-        internal bool isUpdateChecking;
+        internal bool forceClose = true;
+        internal bool rememberOptions;
+        internal bool minimiseToTray;
+        internal bool minimiseEnableAct;
+        internal bool alertWhenTimeNear;
+        internal bool checkForUpdates = true;
+        private bool isManualUpdateCheck;
+        internal bool usePassword;
+        internal bool autoActivate;
+        internal bool minimiseOnClose;
 
-        internal string updateVersion;
+        internal string colourScheme;
         internal string CurrentTheme;
-        internal string OptionsText;
+        internal string autoProfile;
 
         private Style currentStyle;
 
-        private string CpuHeaderText;
+        private string CpuName;
         private int CpuSpeedMhz;
         private int CpuArchBits;
-        private int DelaySeconds;
-        private int DelayMode;
-        private double cpuTempThreshold;
-        private double tempValue;
+        private int CpuLogicalProcessorCount;
+        private int CpuCoreCount;
+        private double downloadSpeed;
+        private double uploadSpeed;
         /// <summary>
         /// 32 in a 32-bit process and 64 in a 64-bit one, since IntPtr.Size is 4 or 8. This
         /// reflects the process, not the operating system.
@@ -116,9 +116,9 @@ namespace Shutdown_Timer
         private FileVersionInfo appVersionInfo;
         private string updaterVersionText;
         private readonly BackgroundWorker initWorker;
-        private BackgroundWorker TimerWorker2;
+        private BackgroundWorker AdapterWorker;
         private BackgroundWorker UpdateWorker;
-        private BackgroundWorker FirstRunWorker;
+        private BackgroundWorker TaskWorker;
         private PerformanceCounters.CounterTracker[] NetworkAdapters;
         private NetworkTrafficMonitor AdapterSearcher;
         private readonly Settings appSettings;
@@ -210,7 +210,7 @@ namespace Shutdown_Timer
             // through the dispatcher.
             initWorker = new BackgroundWorker();
             initWorker.DoWork += InitializeStartup;
-            initWorker.RunWorkerCompleted += OnWorkerCompleted;
+            initWorker.RunWorkerCompleted += OnInitWorkerCompleted;
             initWorker.WorkerSupportsCancellation = true;
             // The worker is started before the four monitors below are created. InitializeStartup
             // can therefore run while cpuTempMonitor, cpuUsageMonitor, idleMonitor and
@@ -282,7 +282,7 @@ namespace Shutdown_Timer
         /// This runs on the UI thread once InitializeStartup returns or throws. The worker is not
         /// reused after this.
         /// </summary>
-        private void OnWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void OnInitWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             //Stop and dispose the startup worker.
             initWorker.CancelAsync();

@@ -59,18 +59,18 @@ namespace Shutdown_Timer
             dbAccess = RefToMain.Database;
 
             // User Settings - Section 1
-            checkRemember.IsChecked = RefToMain.IsRefreshing;
-            checkForce.IsChecked = RefToMain.isStartupComplete;
+            checkRemember.IsChecked = RefToMain.rememberOptions;
+            checkForce.IsChecked = RefToMain.forceClose;
 
             //User Settings - Section 2
-            if (!string.IsNullOrEmpty(RefToMain.OptionsText)) {
-                comboProfileSelect.Text = RefToMain.OptionsText;
+            if (!string.IsNullOrEmpty(RefToMain.autoProfile)) {
+                comboProfileSelect.Text = RefToMain.autoProfile;
             }
 
             // Application Settings - Section 1
-            checkMinimiseOnClose.IsChecked = RefToMain.isUpdateChecking;
-            checkAutoActivate.IsChecked = RefToMain.IsPasswordRequired;
-            checkCheckUpdates.IsChecked = RefToMain.IsUpdating;
+            checkMinimiseOnClose.IsChecked = RefToMain.minimiseOnClose;
+            checkAutoActivate.IsChecked = RefToMain.autoActivate;
+            checkCheckUpdates.IsChecked = RefToMain.checkForUpdates;
 
             if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "\\portable")) {
                 tabStartup.Visibility = Visibility.Collapsed;
@@ -78,10 +78,10 @@ namespace Shutdown_Timer
 
             //Application Settings - Section 2
             if (rk.GetValue("Shutdown Timer") == null) {
-                checkForce.IsChecked = RefToMain.isStartupComplete;
+                checkForce.IsChecked = RefToMain.forceClose;
             }
             else {
-                checkForce.IsChecked = RefToMain.isStartupComplete;
+                checkForce.IsChecked = RefToMain.forceClose;
                 btnRunStartup.Content = LangResources.ResourceManager.GetString("removeFromWindowsStartup");
             }
 
@@ -90,17 +90,17 @@ namespace Shutdown_Timer
                 comboControlTheme.SelectedIndex = 1;
             }
 
-            if (RefToMain.updateVersion == "Silver") {
+            if (RefToMain.colourScheme == "Silver") {
                 comboColourScheme.SelectedIndex = 1;
             }
 
             // Notification Settings
-            checkMinimiseTray.IsChecked = RefToMain.isAutoStart;
-            checkMinimiseActivate.IsChecked = RefToMain.isPortableMode;
-            checkMinimiseNotif.IsChecked = RefToMain.isFeedbackOpen;
+            checkMinimiseTray.IsChecked = RefToMain.minimiseToTray;
+            checkMinimiseActivate.IsChecked = RefToMain.minimiseEnableAct;
+            checkMinimiseNotif.IsChecked = RefToMain.alertWhenTimeNear;
 
             // Start PW
-            checkPasswordProtect.IsChecked = RefToMain.IsInitialized;
+            checkPasswordProtect.IsChecked = RefToMain.usePassword;
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace Shutdown_Timer
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void button_Click(object sender, RoutedEventArgs e) {
+        private void btnSave_Click(object sender, RoutedEventArgs e) {
 
             if (textPassword.Password.Equals(textPasswordConfirm.Password)) {
 
@@ -177,7 +177,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("General", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.isStartupComplete = true;
+                                RefToMain.forceClose = true;
                             }
                             else {
                                 Values.Add("value", "0");
@@ -185,7 +185,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("General", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.isStartupComplete = false;
+                                RefToMain.forceClose = false;
                             }
                         }
                         // rememberSwitch
@@ -196,7 +196,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("General", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.IsRefreshing = true;
+                                RefToMain.rememberOptions = true;
                             }
                             else {
                                 Values.Add("value", "0");
@@ -204,7 +204,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("General", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.IsRefreshing = false;
+                                RefToMain.rememberOptions = false;
                             }
                         }
                         // Active Profile
@@ -215,7 +215,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("General", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.OptionsText = comboProfileSelect.Text;
+                                RefToMain.autoProfile = comboProfileSelect.Text;
                             }
                             else {
                                 Values.Add("value", null);
@@ -223,7 +223,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("General", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.OptionsText = comboProfileSelect.Text;
+                                RefToMain.autoProfile = comboProfileSelect.Text;
                             }
                         }
                         // Check Updates
@@ -234,7 +234,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("General", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.IsUpdating = true;
+                                RefToMain.checkForUpdates = true;
                             }
                             else {
                                 Values.Add("value", "0");
@@ -242,7 +242,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("General", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.IsUpdating = false;
+                                RefToMain.checkForUpdates = false;
                             }
                         }
                         // Minimise on Close
@@ -253,7 +253,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("General", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.isUpdateChecking = true;
+                                RefToMain.minimiseOnClose = true;
                             }
                             else {
                                 Values.Add("value", "0");
@@ -261,7 +261,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("General", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.isUpdateChecking = false;
+                                RefToMain.minimiseOnClose = false;
                             }
                         }
                         // Enable Auto Activate
@@ -272,7 +272,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("General", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.IsPasswordRequired = true;
+                                RefToMain.autoActivate = true;
                             }
                             else {
                                 Values.Add("value", "0");
@@ -280,7 +280,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("General", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.IsPasswordRequired = false;
+                                RefToMain.autoActivate = false;
                             }
                         }
                     }
@@ -305,7 +305,7 @@ namespace Shutdown_Timer
 
                             dbAccess.Update("Appearence", Values, string.Format("id = {0}", idValue));
 
-                            RefToMain.updateVersion = comboColourScheme.Text;
+                            RefToMain.colourScheme = comboColourScheme.Text;
                         }
                         //Control Theme
                         else if (key == "controlTheme") {
@@ -340,7 +340,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("Notifications", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.isAutoStart = true;
+                                RefToMain.minimiseToTray = true;
                             }
                             else {
                                 Values.Add("value", "0");
@@ -348,7 +348,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("Notifications", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.isAutoStart = false;
+                                RefToMain.minimiseToTray = false;
                             }
                         }
                         //Minimise Enable notifications in Action Centre
@@ -359,7 +359,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("Notifications", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.isPortableMode = true;
+                                RefToMain.minimiseEnableAct = true;
                             }
                             else {
                                 Values.Add("value", "0");
@@ -367,7 +367,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("Notifications", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.isPortableMode = false;
+                                RefToMain.minimiseEnableAct = false;
                             }
                         }
                         //Alert when timer is nearly up
@@ -378,7 +378,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("Notifications", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.isFeedbackOpen = true;
+                                RefToMain.alertWhenTimeNear = true;
                             }
                             else {
                                 Values.Add("value", "0");
@@ -386,7 +386,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("Notifications", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.isFeedbackOpen = false;
+                                RefToMain.alertWhenTimeNear = false;
                             }
                         }
                     }
@@ -407,7 +407,7 @@ namespace Shutdown_Timer
                         if (key == "usePassword") {
                             if (checkPasswordProtect.IsChecked == true) {
 
-                                RefToMain.IsInitialized = true;
+                                RefToMain.usePassword = true;
 
                                 Values.Add("value", "1");
                                 Values.Add("key", key);
@@ -420,7 +420,7 @@ namespace Shutdown_Timer
 
                                 dbAccess.Update("Privacy", Values, string.Format("id = {0}", idValue));
 
-                                RefToMain.IsInitialized = false;
+                                RefToMain.usePassword = false;
                             }
                         }
                         // The stored password changes only when one was typed.
@@ -584,7 +584,7 @@ namespace Shutdown_Timer
                 comboControlTheme.SelectedIndex = 1;
             }
 
-            comboColourScheme.Text = RefToMain.updateVersion;
+            comboColourScheme.Text = RefToMain.colourScheme;
         }
 
         /// <summary>
@@ -594,7 +594,7 @@ namespace Shutdown_Timer
         /// <param name="e"></param>
         private void comboColourScheme_DropDownClosed(object sender, EventArgs e) {
 
-            RefToMain.updateVersion = comboColourScheme.Text;
+            RefToMain.colourScheme = comboColourScheme.Text;
 
             RefToMain.ChangeScheme(comboColourScheme.Text);
         }

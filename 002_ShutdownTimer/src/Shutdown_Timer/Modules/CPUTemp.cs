@@ -17,7 +17,7 @@ namespace Shutdown_Timer.Modules
         /// <summary>
         /// Reads Core Temp now and returns the TjMax of the first CPU, or 0 when it cannot be read.
         /// </summary>
-        public uint GetCPUTemp()
+        public uint GetTjMax()
         {
             lock (coreTemp)
             {
@@ -59,7 +59,7 @@ namespace Shutdown_Timer.Modules
             }
 
             // Reported outside the lock: the receiver waits for the UI thread, which may be asking
-            // GetCPUTemp.
+            // GetTjMax.
             if (haveValue)
             {
                 receiver.ChangeCput(temperature.ToString("0.#", CultureInfo.CurrentCulture), fahrenheit ? "F" : "C");

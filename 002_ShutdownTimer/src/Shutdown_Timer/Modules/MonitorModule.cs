@@ -21,7 +21,7 @@ namespace Shutdown_Timer.Modules
         /// <summary>
         /// Starts the background loop on the first call; later calls return at once.
         /// </summary>
-        public void DoSomeWork()
+        public void Start()
         {
             lock (startLock)
             {
