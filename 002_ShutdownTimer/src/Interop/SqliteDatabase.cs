@@ -160,7 +160,7 @@ namespace Interop
             foreach (KeyValuePair<string, string> keyValuePair in data)
             {
                 string parameterName = "@p" + parameters.Count;
-                text += string.Format(" {0},", keyValuePair.Key.ToString());
+                text += string.Format(" {0},", keyValuePair.Key);
                 text2 += string.Format(" {0},", parameterName);
                 parameters.Add(parameterName, keyValuePair.Value);
             }

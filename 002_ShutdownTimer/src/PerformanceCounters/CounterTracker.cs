@@ -43,7 +43,7 @@ namespace PerformanceCounters
 		public long GetSentDelta() { return sentDelta; }
 		private void SetReceivedDelta(long value) { receivedDelta = value; }
 		private void SetSentDelta(long value) { sentDelta = value; }
-		public double GetReceivedKilobytes() { return ((double)GetReceivedDelta() / 1024.0); }
-		public double GetSentKilobytes() { return ((double)GetSentDelta() / 1024.0); }
+		public double GetReceivedKilobytes() { return GetReceivedDelta() / 1024.0; }
+		public double GetSentKilobytes() { return GetSentDelta() / 1024.0; }
 	}
 }

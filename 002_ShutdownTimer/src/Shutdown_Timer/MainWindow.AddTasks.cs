@@ -116,23 +116,22 @@ namespace Shutdown_Timer
                 return;
             }
 
-            string temprature = "";
+            string temperature = "";
             // Index 1 takes the typed temperature and "TJMax" reads the processor's value. Any
             // other choice leaves the string empty, and it still goes through the check below.
             if (textCPUTValue.SelectedIndex == 1)
             {
-                temprature = txtCPUTempValue.Text;
+                temperature = txtCPUTempValue.Text;
             }
             else if (textCPUTValue.Text == "TJMax")
             {
                 // The reading is taken once, when the task is added, and stored as text in the
                 // task.
-                uint rawTemp = cpuTempMonitor.GetTjMax();
-                temprature = rawTemp.ToString();
+                temperature = cpuTempMonitor.GetTjMax().ToString();
             }
 
             //Check for proper input.
-            if (!IsValidNumber(txtCPUTMinutes.Text) || !IsValidNumber(temprature))
+            if (!IsValidNumber(txtCPUTMinutes.Text) || !IsValidNumber(temperature))
             {
                 MessageBox.Show("Please enter a proper whole number", "", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
@@ -145,7 +144,7 @@ namespace Shutdown_Timer
                 {
                     Module = "CPU Temperature",
                     FirstValue = comboCPUTCondition.Text,
-                    SecondValue = temprature,
+                    SecondValue = temperature,
                     ThirdValue = null,
                     Minutes = Convert.ToInt32(txtCPUTMinutes.Text)
                 });

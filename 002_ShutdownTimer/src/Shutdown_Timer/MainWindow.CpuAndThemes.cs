@@ -32,19 +32,16 @@ namespace Shutdown_Timer
 			{
 				// CPU temperature is read through Core Temp, so the temperature page opens only
 				// when that program is detected. Otherwise the user is offered the download page.
-				bool flag = IsProcessRunning("Core Temp");
-				if (flag)
+				if (IsProcessRunning("Core Temp"))
 				{
 					RunCpuTempWork(this.cpuTempMonitor);
 					this.TabCPU.SelectedIndex = 2;
 				}
 				else
 				{
-					bool flag2 = MessageBox.Show("Core Temp needs to be running and enabled in order for CPU Temperature to be detected.\n\nIf you do not have Core Temp you can download it now.\nWould you like to download Core Temp now?", "", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes;
-					if (flag2)
+					if (MessageBox.Show("Core Temp needs to be running and enabled in order for CPU Temperature to be detected.\n\nIf you do not have Core Temp you can download it now.\nWould you like to download Core Temp now?", "", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
 					{
-						string url = "http://www.alcpu.com/CoreTemp/";
-						System.Diagnostics.Process.Start(url);
+						System.Diagnostics.Process.Start("http://www.alcpu.com/CoreTemp/");
 					}
 				}
 			}
@@ -107,8 +104,7 @@ namespace Shutdown_Timer
 
 		public void ChangeControlTheme(string theme)
 		{
-			bool flag = theme == "Default";
-			if (flag)
+			if (theme == "Default")
 			{
 				// On Windows versions with a major number of 5 or lower the Default styles are
 				// never applied and CurrentTheme keeps its previous value, so callers cannot rely

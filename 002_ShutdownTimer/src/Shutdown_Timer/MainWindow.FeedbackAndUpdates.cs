@@ -62,12 +62,11 @@ namespace Shutdown_Timer
                 Dispatcher.Invoke(new UiAction(ShowCheckingUpdatesStatus), new object[0]);
                 string address = "";
                 // Only 32 and 64 pick an address; any other value leaves the address empty.
-                int bits = architectureBits;
-                if (bits == 32)
+                if (architectureBits == 32)
                 {
                     address = "http://updates.example/30Updater/config.txt";
                 }
-                else if (bits == 64)
+                else if (architectureBits == 64)
                 {
                     address = "http://updates.example/30Updater64/config.txt";
                 }
@@ -138,7 +137,7 @@ namespace Shutdown_Timer
             // characters of feedback.
             if ((string.IsNullOrEmpty(textFeedbackName.Text) && string.IsNullOrEmpty(textFeedbackEmail.Text)) || textFeedbackFeedback.Text.Length < 5)
             {
-                MessageBox.Show((string)GetResourceString(GetLangResourceManager(), "codeFeedbackDetail1"), "", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(GetResourceString(GetLangResourceManager(), "codeFeedbackDetail1"), "", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
             // Disabled so a second click cannot queue another send while the asynchronous one is
@@ -208,11 +207,10 @@ namespace Shutdown_Timer
                 btnFeedbackSend.IsEnabled = true;
                 return;
             }
-            MessageBox.Show((string)GetResourceString(GetLangResourceManager(), "codeFeedbackDetail2"), "", MessageBoxButton.OK, MessageBoxImage.Information);
+            MessageBox.Show(GetResourceString(GetLangResourceManager(), "codeFeedbackDetail2"), "", MessageBoxButton.OK, MessageBoxImage.Information);
             VisualStateManager.GoToElementState(LayoutRoot, "BackHome", true);
-            RoutedEventArgs e2 = new RoutedEventArgs();
             btnFeedbackSend.IsEnabled = true;
-            ClearFeedbackForm(sender, e2);
+            ClearFeedbackForm(sender, new RoutedEventArgs());
         }
         private void ClearFeedbackForm(object sender, RoutedEventArgs e)
         {

@@ -172,13 +172,7 @@ namespace Shutdown_Timer
 		}
 		private void OnCalendarDateChanged(System.Object a, System.Windows.Controls.SelectionChangedEventArgs b)
 		{
-			String textBoxDate1 = default(String);
-			DateTime TheDate = default(DateTime);
-
-			TheDate = ConvertToDateTime(calDate.SelectedDate);
-			textBoxDate1 = TheDate.ToShortDateString();
-
-			textDate.Text = textBoxDate1;
+			textDate.Text = ConvertToDateTime(calDate.SelectedDate).ToShortDateString();
 		}
 		private void AddScheduledTask(System.Object a, System.Windows.RoutedEventArgs b)
 		{

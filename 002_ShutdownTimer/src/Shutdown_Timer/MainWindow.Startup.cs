@@ -230,9 +230,9 @@ namespace Shutdown_Timer
             iconContextMenu.MenuItems.AddRange(new MenuItem[] { iconContextMenuItem0, iconContextMenuItem1 });
 
             iconContextMenuItem0.Index = 0;
-            iconContextMenuItem0.Text = (string)GetResourceString(GetLangResourceManager(), "codeRestore");
+            iconContextMenuItem0.Text = GetResourceString(GetLangResourceManager(), "codeRestore");
             iconContextMenuItem1.Index = 1;
-            iconContextMenuItem1.Text = (string)GetResourceString(GetLangResourceManager(), "codeExit");
+            iconContextMenuItem1.Text = GetResourceString(GetLangResourceManager(), "codeExit");
 
             iconContextMenuItem0.Click += OnTrayRestoreClick;
             iconContextMenuItem1.Click += OnTrayExitClick;

@@ -23,7 +23,7 @@ namespace Shutdown_Timer
                 while (true)
                 {
                     // A cancel ends the wait for the memory condition too.
-                    while (!(Owner.availableRam > Convert.ToDouble((string)Owner.tasks[currentTask[0]].SecondValue)))
+                    while (!(Owner.availableRam > Convert.ToDouble(Owner.tasks[currentTask[0]].SecondValue)))
                     {
                         if (Owner.TimerWorker.CancellationPending)
                         {
@@ -75,7 +75,7 @@ namespace Shutdown_Timer
                 {
                     // Same unthrottled spin as the "above" wait, with the comparison reversed: the
                     // countdown only ticks while available RAM stays below the threshold.
-                    while (!(Owner.availableRam < Convert.ToDouble((string)Owner.tasks[currentTask[0]].SecondValue)))
+                    while (!(Owner.availableRam < Convert.ToDouble(Owner.tasks[currentTask[0]].SecondValue)))
                     {
                         if (Owner.TimerWorker.CancellationPending)
                         {
@@ -156,7 +156,7 @@ namespace Shutdown_Timer
 
             public void ShowWaitingProcessRunningStatus()
             {
-                Owner.lblTimerStatus.Content = "Waiting for " + Path.GetFileNameWithoutExtension((string)Owner.tasks[currentTask[0]].FirstValue) + " to be running";
+                Owner.lblTimerStatus.Content = "Waiting for " + Path.GetFileNameWithoutExtension(Owner.tasks[currentTask[0]].FirstValue) + " to be running";
             }
 
             public void ShowProcessMonitoringCountdown()
@@ -166,7 +166,7 @@ namespace Shutdown_Timer
 
             public void ShowWaitingProcessStoppedStatus()
             {
-                Owner.lblTimerStatus.Content = "Waiting for " + Path.GetFileNameWithoutExtension((string)Owner.tasks[currentTask[0]].FirstValue) + " to stop running";
+                Owner.lblTimerStatus.Content = "Waiting for " + Path.GetFileNameWithoutExtension(Owner.tasks[currentTask[0]].FirstValue) + " to stop running";
             }
 
             private void ShowRunningTimerStatus()

@@ -328,7 +328,6 @@ namespace Shutdown_Timer
                         Values.Clear();
 
                         var idValue = dr["id"];
-                        var valueValue = dr["value"];
 
                         string key = dr["key"] as string;
 
