@@ -105,7 +105,7 @@ namespace Interop
         /// </summary>
         public bool Update(string tableName, Dictionary<string, string> data, string where)
         {
-            string text = "";
+            string setList = "";
             bool result = true;
             Dictionary<string, string> parameters = new Dictionary<string, string>();
             if (data.Count >= 1)
@@ -115,16 +115,16 @@ namespace Interop
                     // Names run @p0, @p1, ... in step with the parameter count, so each one is
                     // unique.
                     string parameterName = "@p" + parameters.Count;
-                    text += string.Format(" {0} = {1},", keyValuePair.Key, parameterName);
+                    setList += string.Format(" {0} = {1},", keyValuePair.Key, parameterName);
                     parameters.Add(parameterName, keyValuePair.Value);
                 }
                 // Drops the trailing comma, e.g. " a = @p0, b = @p1," becomes " a = @p0, b = @p1".
                 // With empty data the set list stays empty and the command fails, giving false.
-                text = text.Substring(0, text.Length - 1);
+                setList = setList.Substring(0, setList.Length - 1);
             }
             try
             {
-                this.ExecuteCommand(string.Format("update {0} set {1} where {2};", tableName, text, where), parameters);
+                this.ExecuteCommand(string.Format("update {0} set {1} where {2};", tableName, setList, where), parameters);
             }
             catch
             {
@@ -153,22 +153,22 @@ namespace Interop
         /// </summary>
         public bool InsertRow(string tableName, Dictionary<string, string> data)
         {
-            string text = "";
-            string text2 = "";
+            string columns = "";
+            string values = "";
             bool result = true;
             Dictionary<string, string> parameters = new Dictionary<string, string>();
             foreach (KeyValuePair<string, string> keyValuePair in data)
             {
                 string parameterName = "@p" + parameters.Count;
-                text += string.Format(" {0},", keyValuePair.Key);
-                text2 += string.Format(" {0},", parameterName);
+                columns += string.Format(" {0},", keyValuePair.Key);
+                values += string.Format(" {0},", parameterName);
                 parameters.Add(parameterName, keyValuePair.Value);
             }
-            text = text.Substring(0, text.Length - 1);
-            text2 = text2.Substring(0, text2.Length - 1);
+            columns = columns.Substring(0, columns.Length - 1);
+            values = values.Substring(0, values.Length - 1);
             try
             {
-                this.ExecuteCommand(string.Format("INSERT INTO {0}({1}) values({2});", tableName, text, text2), parameters);
+                this.ExecuteCommand(string.Format("INSERT INTO {0}({1}) values({2});", tableName, columns, values), parameters);
             }
             catch (Exception)
             {

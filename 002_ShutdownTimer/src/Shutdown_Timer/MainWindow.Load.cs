@@ -365,8 +365,8 @@ namespace Shutdown_Timer
                                     // stay in the same order.
                                     if (comboAdapters.SelectedIndex >= 0)
                                     {
-                                        ClearMonitors(AdapterSearcher);
-                                        AddMonitor(AdapterSearcher, NetworkAdapters[comboAdapters.SelectedIndex]);
+                                        ClearMonitors(TrafficMonitor);
+                                        AddMonitor(TrafficMonitor, NetworkAdapters[comboAdapters.SelectedIndex]);
 
                                         // Starting a BackgroundWorker that is already running
                                         // throws, so the worker is started only when idle.

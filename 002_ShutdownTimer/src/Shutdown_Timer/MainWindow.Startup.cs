@@ -199,8 +199,8 @@ namespace Shutdown_Timer
             ////////////////////////////////////////////////////////////////////////////////
             // NETWORK ADAPTERS
 
-            AdapterSearcher = new NetworkTrafficMonitor();
-            NetworkAdapters = (PerformanceCounters.CounterTracker[])ReadMonitors(AdapterSearcher);
+            TrafficMonitor = new NetworkTrafficMonitor();
+            NetworkAdapters = (PerformanceCounters.CounterTracker[])ReadMonitors(TrafficMonitor);
 
             // With no adapters the method returns here. The tray icon, the second timer worker
             // and the processor details are then never set up.

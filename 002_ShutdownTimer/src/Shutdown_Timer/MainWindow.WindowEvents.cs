@@ -105,8 +105,8 @@ namespace Shutdown_Timer
             // Nothing is started until an adapter is chosen; index 0 is the first adapter.
             if (comboAdapters.SelectedIndex < 0) return;
 
-            ClearMonitors(AdapterSearcher);
-            AddMonitor(AdapterSearcher, NetworkAdapters[comboAdapters.SelectedIndex]);
+            ClearMonitors(TrafficMonitor);
+            AddMonitor(TrafficMonitor, NetworkAdapters[comboAdapters.SelectedIndex]);
 
             // RunWorkerAsync throws if the worker is already running, so it is only started when
             // idle; the same guard is used for every worker below.

@@ -120,7 +120,7 @@ namespace Shutdown_Timer
         private BackgroundWorker UpdateWorker;
         private BackgroundWorker TaskWorker;
         private PerformanceCounters.CounterTracker[] NetworkAdapters;
-        private NetworkTrafficMonitor AdapterSearcher;
+        private NetworkTrafficMonitor TrafficMonitor;
         private readonly Settings appSettings;
         private readonly License license;
         private float cpuTemperature;
