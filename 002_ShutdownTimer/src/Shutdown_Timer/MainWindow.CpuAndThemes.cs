@@ -161,12 +161,12 @@ namespace Shutdown_Timer
 		{
 			if (theme == "Blue")
 			{
-				Color color = (Color)ColorConverter.ConvertFromString("#FF78A0C6");
-				Color color2 = (Color)ColorConverter.ConvertFromString("#FFBED0D0");
-				this.appSettings.StartColourStop.Color = color;
-				this.appSettings.EndColourStop.Color = color2;
-				this.GradientStart.Color = color;
-				this.GradientEnd.Color = color2;
+				Color startColor = (Color)ColorConverter.ConvertFromString("#FF78A0C6");
+				Color endColor = (Color)ColorConverter.ConvertFromString("#FFBED0D0");
+				this.appSettings.StartColourStop.Color = startColor;
+				this.appSettings.EndColourStop.Color = endColor;
+				this.GradientStart.Color = startColor;
+				this.GradientEnd.Color = endColor;
 				// The scheme-specific button style is only swapped in while the Default theme is
 				// active. Under Windows Native the gradient still changes, but buttons keep their
 				// plain style and the settings combo text is not updated.
@@ -183,12 +183,12 @@ namespace Shutdown_Timer
 			}
 			else if (theme == "Silver")
 			{
-				Color color3 = (Color)ColorConverter.ConvertFromString("#FFFFFFFF");
-				Color color4 = (Color)ColorConverter.ConvertFromString("#FFBABABA");
-				this.appSettings.StartColourStop.Color = color3;
-				this.appSettings.EndColourStop.Color = color4;
-				this.GradientStart.Color = color3;
-				this.GradientEnd.Color = color4;
+				Color startColor = (Color)ColorConverter.ConvertFromString("#FFFFFFFF");
+				Color endColor = (Color)ColorConverter.ConvertFromString("#FFBABABA");
+				this.appSettings.StartColourStop.Color = startColor;
+				this.appSettings.EndColourStop.Color = endColor;
+				this.GradientStart.Color = startColor;
+				this.GradientEnd.Color = endColor;
 				if (this.CurrentTheme == "Default" && Environment.OSVersion.Version.Major > 5)
 				{
 					// Silver uses its own button style instead of style1Btn, so switching back to

@@ -71,10 +71,10 @@ namespace Shutdown_Timer
                     address = "http://updates.example/30Updater64/config.txt";
                 }
                 downloadString = new WebClient().DownloadString(address);
-                string[] array = Regex.Split(downloadString, "\n");
-                Version version = new Version(array[0]);
-                Version version2 = new Version(appVersionInfo.FileVersion);
-                if (version > version2)
+                string[] lines = Regex.Split(downloadString, "\n");
+                Version serverVersion = new Version(lines[0]);
+                Version appVersion = new Version(appVersionInfo.FileVersion);
+                if (serverVersion > appVersion)
                 {
                     Dispatcher.Invoke(new UiAction(ShowNewUpdateState), new object[0]);
                     return;
