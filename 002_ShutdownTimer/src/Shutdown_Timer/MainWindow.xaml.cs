@@ -177,7 +177,8 @@ namespace Shutdown_Timer
                 return;
             }
 
-            // The window starts hidden. The start-up's lock step (StartupState.ApplyLockPassword) shows it.
+            // The window starts hidden. The start-up's lock step (StartupState.ApplyLockPassword)
+            // shows it.
             Hide();
 
             // License and Settings are readonly, so they can only be assigned here. If either
